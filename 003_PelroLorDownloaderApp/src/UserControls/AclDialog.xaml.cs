@@ -1,0 +1,96 @@
+using PelroLor.Downloader.App.Services;
+using PelroLor.Downloader.ServiceDefinitions;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace PelroLor.Downloader.App.UserControls;
+
+public sealed partial class AclDialog : ContentDialog
+{
+    private ServiceClient serviceClient;
+    public string DisplayTitle { get; private set; }
+
+    public Dictionary<bool, string> IsAccessRestrictedList { get; } = new Dictionary<bool, string> { { false, "Allow access to any authenticated user" }, { true, "Restrict to the users and groups below" } };
+
+    public ObservableCollection<AccessEntry> AccessEntries { get; private set; } = new ObservableCollection<AccessEntry>();
+
+    public AclDialog(string title, IEnumerable<AccessEntry> accessEntries, ServiceClient serviceClient)
+    {
+        DisplayTitle = $"Edit access control: {title}";
+        foreach (var e in accessEntries)
+            AccessEntries.Add(e);
+
+        this.serviceClient = serviceClient;
+        this.InitializeComponent();
+        // Runs after InitializeComponent because the combo box exists only then; a non-empty list
+        // selects the restricting option, and the resulting SelectionChanged sets the enabled
+        // state of the add and list controls.
+        IsAccessRestrictedControl.SelectedIndex = AccessEntries.Count > 0 ? 1 : 0;
+    }
+
+    private void AddPrincipal_Click(object sender, RoutedEventArgs e)
+    {
+        AddPrincipalAsync();
+    }
+
+    private void AddPrincipalName_PreviewKeyUp(object sender, KeyRoutedEventArgs e)
+    {
+        if (e.Key == Windows.System.VirtualKey.Enter)
+        {
+            AddPrincipalAsync();
+            e.Handled = true;
+        }
+    }
+
+    private void AccessListControl_PreviewKeyUp(object sender, KeyRoutedEventArgs e)
+    {
+        if (e.Key == Windows.System.VirtualKey.Delete)
+        {
+            // Delete removes only when a list item is selected.
+            if (AccessListControl.SelectedItem is AccessEntry accessEntry)
+            {
+                AccessEntries.Remove(accessEntry);
+                e.Handled = true;
+            }
+        }
+    }
+
+    private void DeleteMenuItem_Click(object sender, RoutedEventArgs e)
+    {
+        // The menu item inherits the entry's DataContext from the row template it opens from.
+        if ((e.OriginalSource as FrameworkElement)?.DataContext is AccessEntry accessEntry)
+            AccessEntries.Remove(accessEntry);
+    }
+
+    private void IsAccessRestrictedControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // SelectedValue is the dictionary key through SelectedValuePath; it is not a bool while
+        // nothing is selected, and then the controls keep their state.
+        var isRestricted = IsAccessRestrictedControl.SelectedValue;
+        if (isRestricted is bool)
+        {
+            var r = (bool)isRestricted;
+            AddPrincipalName.IsEnabled = r;
+            AddPrincipal.IsEnabled = r;
+            AccessListControl.IsEnabled = r;
+        }
+    }
+
+    private void AclDialog_PrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
+    {
+        var isRestricted = IsAccessRestrictedControl.SelectedValue;
+        if (isRestricted is bool)
+        {
+            var r = (bool)isRestricted;
+            // Clearing on confirm makes an empty list the result for unrestricted access, so
+            // entries kept while the list was disabled are not returned.
+            if (r.Equals(false))
+            {
+                AccessEntries.Clear();
+            }
+        }
+    }
+}
