@@ -76,7 +76,7 @@ public class DownloadFile {
     
   [NotMapped]
   [JsonIgnore]
-  public bool IsPending => StatusCode == Models.DownloadStatusCode.Pending || StatusCode == Models.DownloadStatusCode.WillRetry;
+  public bool IsPending => StatusCode == Models.DownloadStatusCode.Wait || StatusCode == Models.DownloadStatusCode.WillRetry;
 
   [NotMapped]
   [JsonIgnore]
