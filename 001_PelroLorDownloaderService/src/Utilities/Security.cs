@@ -13,11 +13,39 @@ public static class Security
     public static X509Certificate2 LoadCertificate()
     {
         var path = Path.Combine(AppContext.BaseDirectory, GetValue(CERTFILE));
+        if (!File.Exists(path))
+        {
+            CreateCertificate(path);
+        }
         var cert = new X509Certificate2(path,
         GetValue(CERTSIG), 
         X509KeyStorageFlags.MachineKeySet |
         X509KeyStorageFlags.Exportable);
         return cert;
+    }
+
+    /// <summary>
+    /// Writes a development certificate to the path, protected with the same password: a leaf for
+    /// localhost with the subject, issuer and serial number that the App accepts, signed by a
+    /// generated CA of that issuer name.
+    /// </summary>
+    private static void CreateCertificate(string path)
+    {
+        var now = DateTimeOffset.UtcNow;
+        using var caKey = RSA.Create(2048);
+        var caRequest = new CertificateRequest("CN=PelroLorDevCA, O=PelroLor, OU=pelrolor.com", caKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        caRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+        using var ca = caRequest.CreateSelfSigned(now.AddDays(-1), now.AddYears(10));
+        using var key = RSA.Create(2048);
+        var request = new CertificateRequest("CN=pelrolor.downloader", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var san = new SubjectAlternativeNameBuilder();
+        san.AddDnsName("localhost");
+        san.AddIpAddress(System.Net.IPAddress.Loopback);
+        request.CertificateExtensions.Add(san.Build());
+        request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
+        using var leaf = request.Create(ca, now.AddDays(-1), now.AddYears(5), Convert.FromHexString("24B4E05DA88C6F90422B20C744FF0199"));
+        using var cert = leaf.CopyWithPrivateKey(key);
+        File.WriteAllBytes(path, cert.Export(X509ContentType.Pfx, GetValue(CERTSIG)));
     }
 
     public static string GetData()
