@@ -1,8 +1,8 @@
 using PelroLor.Downloader.App.Helpers;
 using PelroLor.Downloader.App.Services;
-using PelroLor.Downloader.ServiceDefinitions.ConnectionChannel;
-using PelroLor.Downloader.ServiceDefinitions.SystemChannel;
-using PelroLor.Downloader.ServiceDefinitions.UpdateChannel;
+using static PelroLor.Downloader.ServiceDefinitions.ConnectionChannel;
+using static PelroLor.Downloader.ServiceDefinitions.SystemChannel;
+using static PelroLor.Downloader.ServiceDefinitions.UpdateChannel;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;

@@ -48,6 +48,8 @@ namespace PelroLor.Downloader.App.Helpers
                     if (String.IsNullOrWhiteSpace(token))
                         throw new Exception("Invalid token response");
                 }
+                else if (resp.StatusCode == HttpStatusCode.Unauthorized)
+                    throw new UnauthorizedAccessException(resp.ReasonPhrase);
                 else
                     throw new HttpRequestException(resp.ReasonPhrase, null, resp.StatusCode);
             }

@@ -1,4 +1,4 @@
-using Google.Protobuf.WellKnownTypes;
+using Timestamp = Google.Protobuf.WellKnownTypes.Timestamp;
 using Microsoft.UI.Xaml.Data;
 using System;
 

@@ -128,11 +128,11 @@ namespace PelroLor.Downloader.App.Services{
         }
 
         public async Task<Ack> DeleteDownloadAsync(DownloadOp download){
-            return await PerformDownloadActionAsync(download, DownloadAction.DeleteFromStore);
+            return await PerformDownloadActionAsync(download, DownloadAction.Delete);
         }
 
         public async Task<Ack> StartDownloadAsync(DownloadOp download){
-            return await PerformDownloadActionAsync(download, DownloadAction.Restart);
+            return await PerformDownloadActionAsync(download, DownloadAction.Queue);
         }
 
         public async Task<Ack> RetryDownloadAsync(DownloadOp download){
@@ -144,7 +144,7 @@ namespace PelroLor.Downloader.App.Services{
         }
 
         public async Task<Ack> CancelDownloadAsync(DownloadOp download){
-            return await PerformDownloadActionAsync(download, DownloadAction.Stop);
+            return await PerformDownloadActionAsync(download, DownloadAction.Cancel);
         }
 
         public async Task<ConnectionLogList> GetConnectionLogAsync(string connectionId, long startid, int limit){
@@ -204,7 +204,7 @@ namespace PelroLor.Downloader.App.Services{
             var request = new DownloadActionRequest{
                 Id = download.Id,
                 Connectionid = download.Connectionid,
-                Action = DownloadAction.Download
+                Action = DownloadAction.GetFile
             };
 
             using (var scope = serviceScope.CreateScope()) {

@@ -1,5 +1,7 @@
+using PelroLor.Downloader.App.Helpers;
 using PelroLor.Downloader.App.Services;
 using PelroLor.Downloader.ServiceDefinitions;
+using Grpc.Core;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
@@ -42,6 +44,27 @@ public sealed partial class AclDialog : ContentDialog
         {
             AddPrincipalAsync();
             e.Handled = true;
+        }
+    }
+
+    /// <summary>
+    /// The service resolves the typed name to an entry; a name it cannot resolve is reported and
+    /// stays in the box.
+    /// </summary>
+    private async void AddPrincipalAsync()
+    {
+        try
+        {
+            AccessEntries.Add(await serviceClient.ValidatePrincipalAsync(AddPrincipalName.Text));
+            AddPrincipalName.Text = string.Empty;
+        }
+        catch (RpcException ex)
+        {
+            await NotificationHelper.ShowMessageAsync(ex.Status.Detail);
+        }
+        catch (Exception ex)
+        {
+            await NotificationHelper.ShowMessageAsync(ex.Message);
         }
     }
 

@@ -1,4 +1,4 @@
-using PelroLor.Downloader.App.Services.PaymentService;
+using static PelroLor.Downloader.App.Services.PaymentService;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 

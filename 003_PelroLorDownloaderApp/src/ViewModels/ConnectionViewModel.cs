@@ -265,7 +265,7 @@ namespace PelroLor.Downloader.App.ViewModels
         {
             try
             {
-                await this.serviceClient.PerformConnectionActionAsync(this.connection, ConnectionAction.ListResources);
+                await this.serviceClient.PerformConnectionActionAsync(this.connection, ConnectionAction.Refresh);
             }
             catch (OperationCanceledException) { }
         }

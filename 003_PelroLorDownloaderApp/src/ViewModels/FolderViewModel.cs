@@ -80,8 +80,8 @@ namespace PelroLor.Downloader.App.ViewModels
             }
         }
         /// <summary>
-        /// Proves write access by asking the service to create a randomly named directory under
-        /// SelectedPath; any failure other than cancellation shows a message and returns false.
+        /// Asks the service to check that it can write to SelectedPath; any failure other than
+        /// cancellation shows a message and returns false.
         /// </summary>
         public async Task<bool> IsSelectedPathWriteAccessibleAsync()
         {
@@ -92,13 +92,7 @@ namespace PelroLor.Downloader.App.ViewModels
 
             try
             {
-                var op = new DirectoryOp
-                {
-                    Kind = DirectoryOp.Types.Kind.CreateDir,
-                    RemotePath = Path.Combine(SelectedPath, Path.GetRandomFileName())
-                };
-
-                await serviceClient.RetrieveDirectoryAsync(op);
+                await serviceClient.CheckDirectoryAccessAsync(SelectedPath);
                 return true;
             }
             catch (OperationCanceledException)

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Windows.ApplicationModel.DataTransfer;
-using WSCredential = Windows.Security.Credentials.PasswordCredential;
 
 namespace PelroLor.Downloader.App.ViewModels
 {
@@ -127,20 +126,12 @@ namespace PelroLor.Downloader.App.ViewModels
         }
         public async Task Connect(System.Net.ICredentials credentials)
         {
-            // The salt is fetched from the service before the authenticated client is created,
-            // since the client needs it.
-            string salt = await ServiceClient.GetSalt(ServiceUrl);
-            var serviceClient = AuthHelper.GetServiceClient(credentials, salt);
-            ((App)App.Current).ConnectService(serviceClient,
-                (mods) =>
-                {
-                    Upgrade.Run(serviceClient, mods, this.ServiceUrl).Wait();
-                    ServiceMRU.AddHost(ServiceHost, _servicePort);
-                    if (SaveCredentialsOnConnect && credentials is WSCredential)
-                    {
-                        ((WSCredential)credentials).SaveToPasswordVault();
-                    }
-                });
+            string token = await AuthHelper.Authenticate(credentials);
+            ((App)App.Current).ConnectService(ServiceUrl, token);
+            if (SaveCredentialsOnConnect && credentials is System.Net.NetworkCredential networkCredential)
+            {
+                AuthHelper.SaveCredentials(networkCredential);
+            }
         }
 
     }

@@ -622,8 +622,8 @@ public class SettingsViewModel : BindableBase
                 var response = await this.serviceClient.GetAccessControlListAsync(acl.Key);
 
                 acl.Entries = response.Entries;
-                // An empty list from the service means no restriction, which is shown as Public.
-                status = response.Entries.Count > 0 ? SystemAclViewModel.AclStatus.Custom : SystemAclViewModel.AclStatus.Public;
+                // An empty list from the service means no restriction, which is shown as AllowAll.
+                status = response.Entries.Count > 0 ? SystemAclViewModel.AclStatus.Restricted : SystemAclViewModel.AclStatus.AllowAll;
             }
             catch (OperationCanceledException)
             {
@@ -664,7 +664,7 @@ public class SettingsViewModel : BindableBase
             aclInfo.Entries = newAccessEntries;
 
             // removing all entries will retore access to anonymous users
-            aclInfo.Status = newAccessEntries.Count() > 0 ? SystemAclViewModel.AclStatus.Custom : SystemAclViewModel.AclStatus.Public;
+            aclInfo.Status = newAccessEntries.Count() > 0 ? SystemAclViewModel.AclStatus.Restricted : SystemAclViewModel.AclStatus.AllowAll;
 
             aclInfo.TriggerPropertiesChanged();
         }

@@ -81,7 +81,7 @@ namespace PelroLor.Downloader.App.Views
             await this.ShowDialog(licenseDialog);
             // None means the licence dialog was left without a choice, so no purchase dialog is
             // opened.
-            if (licenseDialog.LicenseType == ServiceDefinitions.License.LicenseType.None)
+            if (licenseDialog.LicenseType == Services.PaymentService.LicenseType.None)
                 return;
 
             // Open Paddle dialog
