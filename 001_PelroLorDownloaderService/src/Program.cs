@@ -35,6 +35,8 @@ namespace PelroLor.Downloader.Service
                 // The file is required, and changes are picked up through options reload at run
                 // time.
                 config.AddJsonFile("appsettings.json", optional: false, reloadOnChange: true);
+                // Command-line values (e.g. --DownloaderSettings:ServicePort=5006) override the file.
+                config.AddCommandLine(args);
             });
 
             // configuration
@@ -48,6 +50,7 @@ namespace PelroLor.Downloader.Service
             _ = builder.ConfigureLogging(logging =>
             {
                 // baseline event log / will be reconfigured later, based on config
+                if (OperatingSystem.IsWindows())
                 logging.AddEventLog(eventLogSettings =>
                 {
                     // The event log source is the assembly name, for example "Downloader.Service".

@@ -7,6 +7,7 @@ using PelroLor.Downloader.Service.Protos;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -41,6 +42,8 @@ namespace PelroLor.Downloader.Service
 
             // app services (DI)
 
+            // credential secrets are encrypted with keys kept beside the service
+            services.AddDataProtection().PersistKeysToFileSystem(new DirectoryInfo(Path.Combine(AppContext.BaseDirectory, "DataProtectionKeys")));
             services.AddScoped<ICredentialStore, DbCredentialStore>();
 
             services.AddScoped<IMessageMapper, RpcMessageMapper>();
@@ -165,6 +168,7 @@ namespace PelroLor.Downloader.Service
                 // The custom validator is added next to the default parameters, so its own checks
                 // take part in token validation.
                 o.SecurityTokenValidators.Add(authenticationValidator);
+                o.UseSecurityTokenValidators = true;
             });
         }
 
@@ -195,13 +199,13 @@ namespace PelroLor.Downloader.Service
                 {
                     // SystemConnect and SystemSettings add a requirement but no scheme, so they
                     // rely on the default Bearer identity.
-                    policy.Requirements.Add(new SystemAccessRequirement(Data.Models.SystemAccess.SysKeys.SystemConnect));
+                    policy.Requirements.Add(new SystemAccessRequirement(Data.Models.SystemAccess.SysKeys.Application));
                 });
 
                 // SystemSettings
                 o.AddPolicy("SystemSettings", policy =>
                 {
-                    policy.Requirements.Add(new SystemAccessRequirement(Data.Models.SystemAccess.SysKeys.System));
+                    policy.Requirements.Add(new SystemAccessRequirement(Data.Models.SystemAccess.SysKeys.Configure));
                 });
 
 

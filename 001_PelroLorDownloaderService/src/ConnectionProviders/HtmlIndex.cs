@@ -155,13 +155,13 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
                             {
                                 existing.MetaData = metaData;
                                 // A file previously marked NotAvailable that is listed again is
-                                // put back to Pending so it is retried.
+                                // put back to WillRetry so it is retried.
                                 if (existing.StatusCode == DownloadStatusCode.NotAvailable)
                                 {
                                     connection.RelatedLogs.Add(new ConnectionLogMessage(connection.Id).GetDownloadAvailableRetryMessage(existing));
                                     logger.LogInformation(
                                         $"{connection.Name}: previously failed download {existing.FileUrl} available again, will retry.");
-                                    existing.StatusCode = DownloadStatusCode.Pending;
+                                    existing.StatusCode = DownloadStatusCode.WillRetry;
                                 }
                                 else
                                 {
@@ -171,13 +171,13 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
                             }
                             else if (existing == null)
                             {
-                                // New entries start as Waiting, not Pending.
+                                // New entries start as Wait, not WillRetry.
                                 var newDownload = new DownloadFile()
                                 {
                                     FileUrl = validatedUrl.ToString(),
                                     FriendlyName = FormatDisplayName(validatedUrl.ToString()),
                                     MetaData = metaData,
-                                    StatusCode = DownloadStatusCode.Waiting
+                                    StatusCode = DownloadStatusCode.Wait
                                 };
 
                                 connection.Files.Add(newDownload);

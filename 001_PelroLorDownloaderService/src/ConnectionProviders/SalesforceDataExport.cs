@@ -80,11 +80,11 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
             {
                 var existingFile = connection.Files.FirstOrDefault(f => f.FileUrl != null && f.FileUrl.Equals($"{connection.BaseUrl}{fileUrl}"));
 
-                // A file marked NotAvailable that appears again goes back to RetryWaiting with its
+                // A file marked NotAvailable that appears again goes back to WillRetry with its
                 // retry count reset, and is not counted as new.
                 if (existingFile != null && existingFile.StatusCode == DownloadStatusCode.NotAvailable)
                 {
-                    existingFile.StatusCode = DownloadStatusCode.RetryWaiting;
+                    existingFile.StatusCode = DownloadStatusCode.WillRetry;
                     existingFile.NumberOfRetries = 0;
                     connection.RelatedLogs.Add(new ConnectionLogMessage(connection.Id).GetDownloadAvailableRetryMessage(existingFile));
                     logger.LogInformation($"{connection.Name}: previously failed download {existingFile.FileUrl} available again, will retry.");
@@ -92,14 +92,14 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
                 }
 
                 // Files already known in any other state are left untouched; only unseen URLs are
-                // added as Pending.
+                // added as Wait.
                 if (existingFile == null)
                 {
                     var download = new DownloadFile
                     {
                         FileUrl = $"{connection.BaseUrl}{fileUrl}",
                         FriendlyName = FormatDisplayName($"{connection.BaseUrl}{fileUrl}"),
-                        StatusCode = DownloadStatusCode.Pending
+                        StatusCode = DownloadStatusCode.Wait
                     };
 
                     connection.Files.Add(download);

@@ -105,7 +105,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 			if (autoDownload)
 			{
 				// queue all new/failed downloads
-				var failedDownloads = connection.Files.Where(f => f.StatusCode == DownloadStatusCode.Available || f.StatusCode == DownloadStatusCode.Error);
+				var failedDownloads = connection.Files.Where(f => f.StatusCode == DownloadStatusCode.Wait || f.StatusCode == DownloadStatusCode.WillRetry);
 				foreach (var download in failedDownloads)
 				{
 					await downloadService.QueueDownloadAsync(download);
@@ -181,8 +181,8 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
 			DateTime threshold = DateTime.Now.AddHours((-1) * settings.NotifyFailureAfterHours);
 			// Missing success log counts as overdue.
-			var lastSuccess = await repository.GetLastConnectionLogByKeyAsync(connectionId, DownloadLog.MessageKeys.ConnectionRefresh.ToString());
-			var lastNotify = await repository.GetLastConnectionLogByKeyAsync(connectionId, DownloadLog.MessageKeys.ConnectionRefreshFailNotify.ToString());
+			var lastSuccess = await repository.GetLastConnectionLogByKeyAsync(connectionId, DownloadLog.MessageKeys.QUEUE.ToString());
+			var lastNotify = await repository.GetLastConnectionLogByKeyAsync(connectionId, DownloadLog.MessageKeys.QNOTIFY.ToString());
 			bool notify = (lastSuccess == null || lastSuccess.LogTime < threshold) && (lastNotify == null || lastNotify.LogTime < threshold);
 			return notify;
 		}

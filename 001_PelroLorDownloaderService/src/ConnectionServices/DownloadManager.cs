@@ -98,7 +98,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
         public async Task ResetDownloadAsync(DownloadFile download)
         {
-            download.StatusCode = DownloadStatusCode.Ready;
+            download.StatusCode = DownloadStatusCode.WillRetry;
             download.NumberOfRetries = 0;
 
             download.RelatedLogs.Add(new ConnectionLogMessage(download.DownloadConnectionId)
@@ -111,7 +111,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
         public async Task IgnoreDownloadAsync(DownloadFile download)
         {
-            download.StatusCode = DownloadStatusCode.Ignored;
+            download.StatusCode = DownloadStatusCode.Ignore;
 
             download.RelatedLogs.Add(new ConnectionLogMessage(download.DownloadConnectionId)
                 .GetDownloadIgnoreMessage(download));
@@ -196,7 +196,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
             using var scope = scopeFactory.CreateScope();
 
-            var connection = scope.Get<IConnectionProvider>(download.Connection.Provider);
+            var connection = scope.Get<ProviderFactory>().GetProvider(download.Connection.ProviderType);
             var cancelTokenSource = new CancellationTokenSource();
             FileStream targetFile = null;
             IDataService dataService = scope.Get<IDataService>();
@@ -205,93 +205,80 @@ namespace PelroLor.Downloader.Service.ConnectionServices
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
+                // Unlicensed (evaluation mode), or when the check fails, nothing is downloaded
+                bool licensed = false;
+                try
+                {
+                    licensed = await licenseService.IsLicensed();
+                }
+                catch (Exception ex)
+                {
+                    logger.LogError(ex, $"{nameof(PerformDownload)}: license check failed.");
+                }
+
+                if (!licensed)
+                {
+                    logger.LogWarning($"{nameof(PerformDownload)}: download {download.FileUrl} not started, the service is not licensed (evaluation mode).");
+                    download.StatusCode = DownloadStatusCode.Wait;
+                    await dataService.UpdateDownloadFileAsync(download);
+                    return;
+                }
+
                 inProgress.TryAdd(download.Id, cancelTokenSource);
 
-                download.StatusCode = DownloadStatusCode.Downloading;
+                download.StatusCode = DownloadStatusCode.InProgress;
 
                 download.Progress = 0;
 
                 // Update database to indicate download has started
                 await dataService.UpdateDownloadFileAsync(download);
 
-                await connection.ConnectAsync();
-
-                var remoteFileName = Path.GetFileName(download.FileUrl);
-                if (String.IsNullOrEmpty(remoteFileName))
+                try
                 {
-                    SetRetry(download, scope, new ConnectionLogMessage(download.DownloadConnectionId)
-                                 .GetInvalidFileNameRetryMessage(download),
-                             new ConnectionLogMessage(download.DownloadConnectionId)
-                                 .GetInvalidFileNameFailMessage(download));
+                    targetFile = CreateTargetFile(download);
+
+                    await connection.DownloadFileAsync(download, targetFile, new Progress<int>(progressHandler), cancelTokenSource.Token);
+                    // A provider returns without an error when cancelled before it starts
+                    cancelTokenSource.Token.ThrowIfCancellationRequested();
+
+                    download.LocalFilename = targetFile.Name;
+                    download.StatusCode = DownloadStatusCode.Complete;
+                    download.RelatedLogs.Add(new ConnectionLogMessage(download.DownloadConnectionId)
+                        .GetDownloadSuccessMessage(download));
                 }
-                else
+                catch (Exception ex)
                 {
-                    //Some REST providers pass the file name as part of the URL itself (no directories)
-                    var directoryName = String.IsNullOrEmpty(Path.GetDirectoryName(download.FileUrl))
-                                        ? "" : Path.GetDirectoryName(download.FileUrl).NormalisePathSeparators();
-
-                    var tempFilePath = Path.IsPathRooted(download.Connection.DownloadPath)
-                                           ? Path.Combine(download.Connection.DownloadPath.NormalisePathSeparators(),
-                                                          directoryName,
-                                                          $"{remoteFileName}.download")
-                                           : Path.Combine(Directory.GetCurrentDirectory(),
-                                                          download.Connection.DownloadPath.NormalisePathSeparators(),
-                                                          directoryName,
-                                                          $"{remoteFileName}.download");
-
-                    var fileInfo = new FileInfo(tempFilePath);
-                    fileInfo.Directory.Create();
-
-                    targetFile = new FileStream(tempFilePath, FileMode.Create);
-
-                    try
+                    if (cancelTokenSource.IsCancellationRequested)
                     {
-                        //Perform download. Passing remote file name just in case passed in file url is wrong
-                        download.FileSize = await connection.DownloadFileAsync(
-                            Path.Combine(directoryName, remoteFileName).NormalisePathSeparators(),
-                            targetFile,
-                            progressHandler,
-                            cancelTokenSource.Token);
-
-                        if (download.StatusCode == DownloadStatusCode.Cancelled)
-                        {
-                            download.RelatedLogs.Add(new ConnectionLogMessage(download.DownloadConnectionId)
-                                .GetDownloadCanceledMessage(download));
-                        }
-                        else
-                        {
-                            download.StatusCode = DownloadStatusCode.DownloadSucceeded;
-                        }
+                        SetRetry(download, scope, new ConnectionLogMessage(download.DownloadConnectionId)
+                                     .GetCancelRetryMessage(download),
+                                 new ConnectionLogMessage(download.DownloadConnectionId)
+                                     .GetCancelFailMessage(download));
                     }
-                    catch (Exception ex)
+                    else
                     {
-                        if (ex is ActionNotSupportedException)
-                        {
-                            SetRetry(download, scope, new ConnectionLogMessage(download.DownloadConnectionId)
-                                         .GetDownloadsNotSupportedRetryMessage(download),
-                                     new ConnectionLogMessage(download.DownloadConnectionId)
-                                         .GetDownloadsNotSupportedFailMessage(download));
-                        }
-                        else
-                        {
-                            var retry = new ConnectionLogMessage(download.DownloadConnectionId)
-                                    .GetDownloadFileRetryMessage(download);
+                        var retry = new ConnectionLogMessage(download.DownloadConnectionId)
+                                .GetDownloadFailRetryMessage(download, ex.InnerException ?? ex);
 
-                            var failed = new ConnectionLogMessage(download.DownloadConnectionId)
-                                    .GetDownloadFileFailMessage(download);
+                        var failed = new ConnectionLogMessage(download.DownloadConnectionId)
+                                .GetDownloadFailedMessage(download, ex.InnerException ?? ex);
 
-                            SetRetry(download, scope, retry, failed);
-                        }
-                    }
-                    finally
-                    {
-                        if (targetFile != null)
-                        {
-                            await targetFile.FlushAsync();
-                            targetFile.Close();
-                        }
+                        SetRetry(download, scope, retry, failed, true);
                     }
                 }
+                finally
+                {
+                    if (targetFile != null)
+                    {
+                        await targetFile.FlushAsync();
+                        targetFile.Close();
+                        // A failed download leaves no partial file
+                        if (download.StatusCode != DownloadStatusCode.Complete)
+                            File.Delete(targetFile.Name);
+                    }
+                }
+
+                await dataService.UpdateDownloadFileAsync(download);
             }
             finally
             {
@@ -309,7 +296,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
             if (download.NumberOfRetries < settings.Value.MaximumRetries)
             {
-                download.StatusCode = DownloadStatusCode.Ready;
+                download.StatusCode = DownloadStatusCode.WillRetry;
                 download.NumberOfRetries++;
                 download.RelatedLogs.Add(retryMessage);
 

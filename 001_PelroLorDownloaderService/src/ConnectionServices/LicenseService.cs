@@ -292,13 +292,13 @@ namespace PelroLor.Downloader.Service.ConnectionServices
             {
                 using var scope = scopeFactory.CreateScope();
                 var repository = scope.Get<IDataService>();
-                var last = await repository.GetLastConnectionLogByKeyAsync("SYSTEM", DownloadLog.MessageKeys.SYS_NOTIFY_LICENSE.ToString());
+                var last = await repository.GetLastConnectionLogByKeyAsync("SYSTEM", DownloadLog.MessageKeys.LICENSENOTIFY.ToString());
                 // Sends at most one email every NOTIFY_REPEAT_DAYS (5) days, based on the last
-                // SYS_NOTIFY_LICENSE log entry. With no entry at all, it sends straight away.
+                // LICENSENOTIFY log entry. With no entry at all, it sends straight away.
                 if (last == null || last.LogTime < DateTime.Now.AddDays(0-NOTIFY_REPEAT_DAYS))
                 {
                     logger.LogDebug("Last license notification " + (last?.LogTime.ToShortDateString() ?? "not found") + ", sending notification now.");
-                    var sys = await repository.GetSystemAccessAsync(SystemAccess.SysKeys.SYS_NOTIFY);
+                    var sys = await repository.GetSystemAccessAsync(SystemAccess.SysKeys.Configure);
                     // With no notify access configured, the message gets an empty recipient list.
                     var accessList = sys?.AccessList ?? new System.Collections.Generic.List<string>();
                     // Uses GetLicenseInformation for the text so the email gives the same reason

@@ -181,6 +181,7 @@ namespace PelroLor.Downloader.Service.Helpers
                 .ForMember(dest => dest.Id, act => act.MapFrom(src => src.Id))
                 .ForMember(dest => dest.Username, act => act.MapFrom(src => src.Username))
                 .ForMember(dest => dest.Secret, act => act.MapFrom(src => src.Secret))
+                .ForMember(dest => dest.Secret, act => act.NullSubstitute(string.Empty))
                 .ForMember(dest => dest.Label, act => act.MapFrom(src => src.UserLabel))
                 .ForMember(dest => dest.Label, act => act.NullSubstitute(string.Empty))
                 .ReverseMap();

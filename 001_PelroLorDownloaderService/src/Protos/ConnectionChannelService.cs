@@ -1,5 +1,5 @@
 using PelroLor.Downloader.Data.Models;
-using PelroLor.Downloader.Data.Models.SystemAccess;
+using static PelroLor.Downloader.Data.Models.SystemAccess;
 using PelroLor.Downloader.Service.Authentication;
 using PelroLor.Downloader.Service.Authorization;
 using PelroLor.Downloader.Service.ConnectionServices;
@@ -392,7 +392,7 @@ namespace PelroLor.Downloader.Service.Protos
             connectionService.RefreshAvailableDownloadsForConnection(connection, context.CancellationToken, false);
         }
 
-        // ConnectionAction_DownloadAll queues all available or failed downloads on the given connection
+        // ConnectionAction_DownloadAll queues all waiting or will-retry downloads on the given connection
         private async Task ConnectionAction_DownloadAll(string connectionId, ServerCallContext context)
         {
             using var scope = scopeFactory.CreateScope();
@@ -400,8 +400,8 @@ namespace PelroLor.Downloader.Service.Protos
             var connection = await GetConnection(connectionId, scope.Get<IDataService>(), context); // required for ACL check
             var downloadService = scope.Get<DownloadManager>();
 
-            var downloads = connection.Files.Where(f => f.StatusCode == DownloadStatusCode.Available
-                || f.StatusCode == DownloadStatusCode.Failed);
+            var downloads = connection.Files.Where(f => f.StatusCode == DownloadStatusCode.Wait
+                || f.StatusCode == DownloadStatusCode.WillRetry);
             foreach (var download in downloads)
             {
                 await downloadService.QueueDownloadAsync(download);
@@ -436,13 +436,13 @@ namespace PelroLor.Downloader.Service.Protos
             var download = GetDownload(connection, downloadId);
             var downloadService = scope.Get<DownloadManager>();
 
-            if (download.StatusCode == DownloadStatusCode.Available || download.StatusCode == DownloadStatusCode.Failed)
+            if (download.StatusCode == DownloadStatusCode.Wait || download.StatusCode == DownloadStatusCode.WillRetry)
             {
                 await downloadService.QueueDownloadAsync(download);
             }
         }
 
-        // DownloadAction_Retry resets the given download if it is in an error or retry state
+        // DownloadAction_Retry resets the given download if it has failed or is ignored
         private async Task DownloadAction_Retry(string connectionId, int downloadId, ServerCallContext context)
         {
             using var scope = scopeFactory.CreateScope();
@@ -450,7 +450,7 @@ namespace PelroLor.Downloader.Service.Protos
             var download = GetDownload(connection, downloadId);
             var downloadService = scope.Get<DownloadManager>();
 
-            if (download.StatusCode == DownloadStatusCode.Error || download.StatusCode == DownloadStatusCode.Retry)
+            if (download.StatusCode == DownloadStatusCode.Failed || download.StatusCode == DownloadStatusCode.Ignore)
             {
                 await downloadService.ResetDownloadAsync(download);
             }
@@ -465,7 +465,7 @@ namespace PelroLor.Downloader.Service.Protos
             var download = GetDownload(connection, downloadId);
             var downloadService = scope.Get<DownloadManager>();
 
-            if (download.StatusCode == DownloadStatusCode.Available || download.StatusCode == DownloadStatusCode.Failed)
+            if (download.StatusCode == DownloadStatusCode.Wait || download.StatusCode == DownloadStatusCode.WillRetry)
             {
                 await downloadService.IgnoreDownloadAsync(download);
             }
@@ -591,7 +591,7 @@ namespace PelroLor.Downloader.Service.Protos
             }
             else
             {
-                await RequireSystemAccess(SysKeys.NewAuthenticatedConnection, repository, context, requestConnection);
+                await RequireSystemAccess(SysKeys.Create, repository, context, requestConnection);
                 connection = requestConnection;
                 if (string.IsNullOrWhiteSpace(connection.Id))
                 {

@@ -254,7 +254,7 @@ public class SystemChannelService : PelroLor.Downloader.ServiceDefinitions.Syste
             using var scope = serviceScopeFactory.CreateScope();
             var dataService = scope.Get<IDataService>();
 
-            var access = await dataService.GetSystemAccessAsync(request.Key);
+            var access = await dataService.GetSystemAccessAsync((SystemAccess.SysKeys)request.Key);
             var acl = new AccessControlList(access?.AccessList ?? new List<string>());
             if (!acl.IsMatch(context.GetHttpContext().User))
                 throw new RpcException(new Status(StatusCode.PermissionDenied, "Access denied"));
@@ -306,7 +306,7 @@ public class SystemChannelService : PelroLor.Downloader.ServiceDefinitions.Syste
             var dataService = scope.Get<IDataService>();
             var messageMapper = scope.Get<IMessageMapper>();
 
-            var access = await dataService.GetSystemAccessAsync(request.Key);
+            var access = await dataService.GetSystemAccessAsync((SystemAccess.SysKeys)request.Key);
             var acl = new AccessControlList(access?.AccessList ?? new List<string>());
             var response = messageMapper.Map<AccessControlList, AccessList>(acl);
             return response;
@@ -332,7 +332,7 @@ public class SystemChannelService : PelroLor.Downloader.ServiceDefinitions.Syste
             if (!acl.IsMatch(context.GetHttpContext().User))
                 throw new RpcException(new Status(StatusCode.PermissionDenied, "Current user cannot be excluded by ACL."));
 
-            var access = await dataService.GetSystemAccessAsync(request.Key);
+            var access = await dataService.GetSystemAccessAsync((SystemAccess.SysKeys)request.Key);
             if (access != null)
             {
                 access.AccessList = acl.GetSids();
@@ -341,7 +341,7 @@ public class SystemChannelService : PelroLor.Downloader.ServiceDefinitions.Syste
             }
             else
             {
-                access = new SystemAccess { SysKey = request.Key, AccessList = acl.GetSids() };
+                access = new SystemAccess { SysKey = (SystemAccess.SysKeys)request.Key, AccessList = acl.GetSids() };
                 if (!await dataService.AddSystemAccessAsync(access))
                     throw new Exception($"Failed to save updated system ACL {request.Key.ToString()}.");
             }
