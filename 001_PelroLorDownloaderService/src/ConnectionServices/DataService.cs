@@ -75,12 +75,12 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 		{
 			// remove the old one
 			connection.IsDeleted = true;
-			// Only notifies here; nothing is deleted in storage.
+			// Only notifies here; the move below drops the old id from storage.
 			connectionUpdateService.UpdateConnection(connection);
 
 			// add the new one
 			connection.IsDeleted = false;
-			connection.Id = newId;
+			await base.ChangeConnectionIdAsync(connection, newId);
 			await UpdateConnectionAsync(connection);
 
 			return false;

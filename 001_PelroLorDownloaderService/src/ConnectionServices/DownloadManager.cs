@@ -388,8 +388,8 @@ namespace PelroLor.Downloader.Service.ConnectionServices
                 await dataService.UpdateDownloadFileAsync(download);
             }
 
-            await downloadQueue.Writer.WriteAsync(download);
             currentDownloadIds.Add(download.Id);
+            await downloadQueue.Writer.WriteAsync(download);
 
             logger.LogDebug($"{methodName}: download {download.Id} added to queue.");
         }

@@ -224,7 +224,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
             var credStore = scope.Get<ICredentialStore>();
 
             Credential cred = await GetApiCredential();
-            var settings = new Configuration(cred.Username, cred.Secret, PRODUCT_CODE, APP_NAME, appVersion, opts);
+            var settings = new Configuration(cred?.Username, cred?.Secret, PRODUCT_CODE, APP_NAME, appVersion, opts);
             // LicenseManager is a shared instance, and it is initialized again with the same
             // settings every time this is called.
             var manager = LicenseManager.GetInstance();
@@ -313,7 +313,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
                     logger.LogDebug($"Recording license notification sent.");
                     // Replaces the log entry instead of adding a new one, so only the latest send
                     // time is kept and the 5-day window starts from it.
-                    await repository.ReplaceConnectionLogByIdAndKeyAsync(new ConnectionLogMessage("SYSTEM").GetLicenseNotifyMessage());
+                    await repository.ReplaceConnectionLogByIdAndKeyAsync(new ConnectionLogMessage("SYSTEM").GetLicenseNotifyMessage(), null);
                 }
             }
         }

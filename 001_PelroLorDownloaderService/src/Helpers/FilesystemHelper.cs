@@ -33,7 +33,7 @@ namespace PelroLor.Downloader.Service.Helpers
         }
 
         /// <summary>
-        /// Writes and removes a temporary file in the folder.
+        /// Creates and removes a temporary folder in the folder.
         /// </summary>
         /// <exception cref="ArgumentException">The path is not absolute or does not exist.</exception>
         /// <exception cref="UnauthorizedAccessException">The user is not signed in.</exception>
@@ -43,7 +43,7 @@ namespace PelroLor.Downloader.Service.Helpers
             var directory = GetExistingDirectory(path);
             try
             {
-                using (File.Create(Path.Combine(directory.FullName, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose)) { }
+                Directory.CreateDirectory(Path.Combine(directory.FullName, Path.GetRandomFileName())).Delete();
                 return true;
             }
             catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)

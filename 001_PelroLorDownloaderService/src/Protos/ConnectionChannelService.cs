@@ -389,7 +389,7 @@ namespace PelroLor.Downloader.Service.Protos
 
             var connection = await GetConnection(connectionId, scope.Get<IDataService>(), context); // required for ACL check
             var connectionService = scope.Get<ConnectionManager>();
-            connectionService.RefreshAvailableDownloadsForConnection(connection, context.CancellationToken, false);
+            await connectionService.RefreshAvailableDownloadsForConnection(connection, context.CancellationToken, false);
         }
 
         // ConnectionAction_DownloadAll queues all waiting or will-retry downloads on the given connection
