@@ -31,6 +31,7 @@ public sealed class InProcessService : IDisposable {
   public InProcessService() {
     LicenseService.IsTestLicense = true;
     setenv("NTLM_USER_FILE", Path.Combine(ServiceHost.RepoRoot, "stubs", "ntlm_users"), 1);
+    File.Delete(Path.Combine(AppContext.BaseDirectory, "PelroLor.Downloader.db"));
     int port = ServiceHost.FreePort();
     Url = $"https://localhost:{port}";
     host = Program.CreateHostBuilder(new[] { $"--DownloaderSettings:ServicePort={port}" }).Build();
