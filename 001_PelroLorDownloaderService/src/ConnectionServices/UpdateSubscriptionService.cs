@@ -113,8 +113,8 @@ namespace PelroLor.Downloader.Service.ConnectionServices
                 {
                     try
                     {
-                        // Not awaited, so the catch below only sees errors thrown synchronously,
-                        // and one slow client does not hold up the others.
+                        // Only queued, so one slow client does not hold up the others; a
+                        // canceled or failing receiver is caught below.
                         receiver.SendMessageIfAuthorizedAsync(message, accessList);
                     }
                     catch (Exception e)

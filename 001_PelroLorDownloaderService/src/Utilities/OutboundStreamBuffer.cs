@@ -37,15 +37,16 @@ public class OutboundStreamBuffer<T>
 
     /// <summary>
     /// Messages are queued only for users the list matches; the rest are dropped silently. The
-    /// channel is unbounded, so the write completes without waiting for the reader.
+    /// channel is unbounded, so the write completes without waiting for the reader, and errors
+    /// reach the caller.
     /// </summary>
-    public async void SendMessageIfAuthorizedAsync(T message, AccessControlList acl)
+    public void SendMessageIfAuthorizedAsync(T message, AccessControlList acl)
     {
         ThrowIfCanceled();
 
         if (acl.IsMatch(user))
         {
-            await messageBuffer.Writer.WriteAsync(message, cancellationSource.Token);
+            messageBuffer.Writer.TryWrite(message);
         }
     }
 
