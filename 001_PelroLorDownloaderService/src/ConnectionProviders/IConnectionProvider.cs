@@ -8,11 +8,6 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
     public interface IConnectionProvider
     {
         /// <summary>
-        /// The key the provider is registered under in ProviderFactory.
-        /// </summary>
-        string ProviderType { get; }
-
-        /// <summary>
         /// Updates connection.Files from the source and returns the number of new downloads.
         /// </summary>
         Task<int> RefreshAvailableFilesAsync(DownloadConnection connection, CancellationToken cancellationToken);
