@@ -41,13 +41,8 @@ public class AppClientTests : IClassFixture<ServiceHost> {
     return services.BuildServiceProvider();
   }
 
-  private static async Task Until(Func<Task<bool>> done, string what) {
-    var until = DateTime.Now.AddSeconds(30);
-    while (!await done()) {
-      if (DateTime.Now > until) throw new TimeoutException(what);
-      await Task.Delay(200);
-    }
-  }
+  private static async Task Until(Func<Task<bool>> done, string what) =>
+    Assert.True(await ServiceHost.PollAsync(done, d => d), what);
 
   private static Task<Connection> AddSiteAsync(ServiceClient client, IndexSite site) =>
     client.AuthenticateConnectionAsync(new Connection { Name = "App " + Guid.NewGuid(), Baseurl = site.Url, Username = "", Secret = "", Providertype = "HtmlIndex", Providerapp = "" });

@@ -317,9 +317,8 @@ public class AutoUpdateTests : IClassFixture<AutoUpdateTests.Host> {
     using var site = new IndexSite();
     site.Put("auto.zip", "a");
     var id = (await client.AuthenticateConnectionAsync(new Connection { Name = "Auto", Baseurl = site.Url, Providertype = "HtmlIndex" })).Id;
-    var until = DateTime.Now.AddSeconds(150);
     // unlicensed, a queued download is put back to wait (evaluation mode)
-    while (!host.Output.Contains($"download {site.Url}auto.zip not started") && DateTime.Now < until) await Task.Delay(500);
+    await ServiceHost.PollAsync(() => Task.FromResult(host.Output), o => o.Contains($"download {site.Url}auto.zip not started"), 150);
     var logs = (await client.GetConnectionLogAsync(new ConnectionLogRequest { Connectionid = id, Limit = 10 })).Logs;
     Assert.Contains(logs, l => l.Key == "ADD" && l.Message.Contains("auto.zip"));
     Assert.Contains(logs, l => l.Key == "QUEUE");
@@ -347,8 +346,7 @@ public class ConnectionInProcessTests {
     var id = (await client.AuthenticateConnectionAsync(new Connection { Name = "Dated", Baseurl = site.Url, Providertype = "HtmlIndex", Downloadpath = Directory.CreateTempSubdirectory("pelrolor-dl-").FullName })).Id;
     await client.PerformConnectionActionAsync(new ConnectionActionRequest { Id = id, Action = ConnectionAction.Refresh });
     await client.PerformConnectionActionAsync(new ConnectionActionRequest { Id = id, Action = ConnectionAction.Download });
-    var until = DateTime.Now.AddSeconds(30);
-    while ((await Downloads(id)).Single().Status != "Complete" && DateTime.Now < until) await Task.Delay(200);
+    await ServiceHost.PollAsync(() => Downloads(id), d => d.Single().Status == "Complete");
 
     await client.PerformConnectionActionAsync(new ConnectionActionRequest { Id = id, Action = ConnectionAction.Refresh });
     Assert.Equal(new[] { "Complete" }, (await Downloads(id)).Select(d => d.Status));

@@ -292,13 +292,8 @@ public class DownloadSteps : IDisposable {
     foreach (var folder in folders) Directory.Delete(folder, true);
   }
 
-  public async Task PollAsync(Func<Task<bool>> done) {
-    var until = DateTime.Now.AddSeconds(30);
-    while (!await done()) {
-      if (DateTime.Now > until) throw new TimeoutException("Not reached in 30 s.");
-      await Task.Delay(100);
-    }
-  }
+  public async Task PollAsync(Func<Task<bool>> done) =>
+    Assert.True(await ServiceHost.PollAsync(done, d => d), "Not reached in 30 s.");
 }
 
 /// <summary>Status names as the service sends them.</summary>

@@ -98,9 +98,7 @@ public static class Salesforce {
   }
 
   public static async Task<T> PollAsync<T>(Func<Task<T>> get, Func<T, bool> done) {
-    var until = DateTime.Now.AddSeconds(30);
-    T value;
-    while (!done(value = await get()) && DateTime.Now < until) await Task.Delay(200);
+    var value = await ServiceHost.PollAsync(get, done);
     Assert.True(done(value), $"Timed out; last: {value}");
     return value;
   }

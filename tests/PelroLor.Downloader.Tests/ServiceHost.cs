@@ -77,6 +77,14 @@ public class ServiceHost : IDisposable {
     return p;
   }
 
+  /// <summary>Reads a value until it is done or the time runs out, and returns the last one.</summary>
+  public static async Task<T> PollAsync<T>(Func<Task<T>> get, Func<T, bool> done, int seconds = 30) {
+    var until = DateTime.Now.AddSeconds(seconds);
+    T value;
+    while (!done(value = await get()) && DateTime.Now < until) await Task.Delay(200);
+    return value;
+  }
+
   public static int FreePort() {
     var l = new TcpListener(IPAddress.Loopback, 0);
     l.Start();

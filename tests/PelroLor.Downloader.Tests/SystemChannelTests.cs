@@ -20,15 +20,6 @@ public class SystemChannelTests : IClassFixture<ServiceHost> {
     client = new SystemChannel.SystemChannelClient(host.Invoker);
   }
 
-  private static async Task<T> Until<T>(Func<Task<T>> get, Func<T, bool> done) {
-    var until = DateTime.Now.AddSeconds(30);
-    var value = await get();
-    while (!done(value) && DateTime.Now < until) {
-      await Task.Delay(200);
-      value = await get();
-    }
-    return value;
-  }
 
   private JsonElement SettingsFile => JsonDocument.Parse(File.ReadAllText(Path.Combine(host.Folder, "appsettings.json"))).RootElement;
 
@@ -46,14 +37,14 @@ public class SystemChannelTests : IClassFixture<ServiceHost> {
     settings.Maximumretries = 5;
     settings.Autoupdateinterval = 7;
     await client.SetSystemSettingsAsync(settings);
-    var read = await Until(() => client.GetSystemSettingsAsync(new SystemRequest()).ResponseAsync, s => s.Autoupdateinterval == 7);
+    var read = await ServiceHost.PollAsync(() => client.GetSystemSettingsAsync(new SystemRequest()).ResponseAsync, s => s.Autoupdateinterval == 7);
     Assert.Equal(settings, read);
     Assert.Equal(5, SettingsFile.GetProperty("DownloaderSettings").GetProperty("MaximumRetries").GetInt32());
     // the other sections stay as they were
     Assert.Equal("Information", SettingsFile.GetProperty("Logging").GetProperty("LogLevel").GetProperty("Default").GetString());
     Assert.True(SettingsFile.GetProperty("EmailSettings").TryGetProperty("MailServer", out _));
     // the background refresh follows the new interval
-    await Until(() => Task.FromResult(host.Output), o => o.Contains("Configured background updates at 7 minute intervals."));
+    await ServiceHost.PollAsync(() => Task.FromResult(host.Output), o => o.Contains("Configured background updates at 7 minute intervals."));
     Assert.Contains("Configured background updates at 7 minute intervals.", host.Output);
   }
 
@@ -79,7 +70,7 @@ public class SystemChannelTests : IClassFixture<ServiceHost> {
     mail.Mailpass = "";
     await client.SetMailSettingsAsync(mail);
 
-    var read = await Until(() => client.GetMailSettingsAsync(new SystemRequest()).ResponseAsync, m => m.Mailserver == smtp.Server);
+    var read = await ServiceHost.PollAsync(() => client.GetMailSettingsAsync(new SystemRequest()).ResponseAsync, m => m.Mailserver == smtp.Server);
     Assert.Equal(mail, read);
     Assert.False(SettingsFile.GetProperty("EmailSettings").GetProperty("MailTlsRequired").GetBoolean());
     Assert.Equal(61, SettingsFile.GetProperty("DownloaderSettings").GetProperty("SalesforceDownloadDelay").GetInt32());
@@ -206,7 +197,7 @@ public class SystemChannelTests : IClassFixture<ServiceHost> {
     count.CommandText = "SELECT COUNT(*) FROM Logs WHERE DownloadConnectionId = $id AND MessageKey = $key";
     count.Parameters.AddWithValue("$id", "SYSTEM");
     count.Parameters.AddWithValue("$key", "LICENSENOTIFY");
-    Assert.Equal(1L, await Until(async () => (long)await count.ExecuteScalarAsync(), n => n == 1));
+    Assert.Equal(1L, await ServiceHost.PollAsync(async () => (long)await count.ExecuteScalarAsync(), n => n == 1));
   }
 
   [Fact]
