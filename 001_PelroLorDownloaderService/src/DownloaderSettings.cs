@@ -54,8 +54,8 @@ namespace PelroLor.Downloader.Service
 
             // Validation only reports ranges; defaults (60, 4, 3, 30, 24) all pass, so a missing
             // config section yields a valid object.
-            if (AutoUpdateInterval is < 0 or > 720)
-                errors.Add("AutoUpdateInterval minutes must be between 0 (disabled) and 720 (1 day)");
+            if (AutoUpdateInterval is < 0 or > 1440)
+                errors.Add("AutoUpdateInterval minutes must be between 0 (disabled) and 1440 (1 day)");
 
             if (MaximumRetries is < 0 or > 10)
                 errors.Add("MaximumRetries must be between 0 and 10");

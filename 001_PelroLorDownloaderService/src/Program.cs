@@ -51,11 +51,13 @@ namespace PelroLor.Downloader.Service
             {
                 // baseline event log / will be reconfigured later, based on config
                 if (OperatingSystem.IsWindows())
-                logging.AddEventLog(eventLogSettings =>
                 {
-                    // The event log source is the assembly name, for example "Downloader.Service".
-                    eventLogSettings.SourceName = Assembly.GetExecutingAssembly().GetName().Name;
-                });
+                    logging.AddEventLog(eventLogSettings =>
+                    {
+                        // The event log source is the assembly name, for example "Downloader.Service".
+                        eventLogSettings.SourceName = Assembly.GetExecutingAssembly().GetName().Name;
+                    });
+                }
             });
 
             // server host (can't use gRPC template used by others), kestrel configuration

@@ -340,7 +340,7 @@ public class ConnectionInProcessTests {
   }
 
   [Fact]
-  public async Task ALinkWhosePageDateIsNewerThanTheSavedFilesIsOfferedAgain() {
+  public async Task ALinkWhosePageDateIsNewerThanTheSavedFilesIsOfferedAgainOnce() {
     using var site = new IndexSite();
     site.Put("report.zip", "first", DateTime.Now.AddHours(-2));
     var id = (await client.AuthenticateConnectionAsync(new Connection { Name = "Dated", Baseurl = site.Url, Providertype = "HtmlIndex", Downloadpath = Directory.CreateTempSubdirectory("pelrolor-dl-").FullName })).Id;
@@ -354,6 +354,22 @@ public class ConnectionInProcessTests {
     site.Put("report.zip", "second", DateTime.Now.AddHours(-1));
     await client.PerformConnectionActionAsync(new ConnectionActionRequest { Id = id, Action = ConnectionAction.Refresh });
     Assert.Equal(new[] { "Complete", "Wait" }, (await Downloads(id)).Where(d => d.Title == "report.zip").Select(d => d.Status).Order());
+
+    // a second refresh matches the waiting row again
+    await client.PerformConnectionActionAsync(new ConnectionActionRequest { Id = id, Action = ConnectionAction.Refresh });
+    Assert.Equal(2, (await Downloads(id)).Count);
+  }
+
+  [Fact]
+  public async Task AConnectionToTheIndexPageItselfDownloadsItsFiles() {
+    using var site = new IndexSite();
+    site.Put("report.csv", "a,b");
+    var path = Directory.CreateTempSubdirectory("pelrolor-dl-").FullName;
+    var id = (await client.AuthenticateConnectionAsync(new Connection { Name = "Page", Baseurl = site.Url + "index.html", Providertype = "HtmlIndex", Downloadpath = path })).Id;
+    await client.PerformConnectionActionAsync(new ConnectionActionRequest { Id = id, Action = ConnectionAction.Refresh });
+    await client.PerformConnectionActionAsync(new ConnectionActionRequest { Id = id, Action = ConnectionAction.Download });
+    Assert.Equal("Complete", (await ServiceHost.PollAsync(() => Downloads(id), d => d.Single().Status == "Complete")).Single().Status);
+    Assert.Equal("a,b", File.ReadAllText(Path.Combine(path, "report.csv")));
   }
 
   [Fact]

@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Http;
 namespace PelroLor.Downloader.Tests;
 
 /// <summary>
-/// A local web site for HTML index connections: an index page that lists the files of a folder
+/// A local web site for HTML index connections: an index page (also as index.html) that lists the files of a folder
 /// with their dates, IIS style ("3/14/2021 10:22 AM 1234 &lt;a href=...&gt;"), and the files
 /// themselves; behind HTTP basic authentication when a credential is given.
 /// </summary>
@@ -35,8 +35,8 @@ public sealed class IndexSite : IDisposable {
         if (FailWith == null) context.Response.Headers.WWWAuthenticate = "Basic realm=\"files\"";
         return;
       }
-      var name = Path.GetFileName(context.Request.Path.Value ?? "");
-      if (name == "") {
+      var name = context.Request.Path.Value?.Substring("/files/".Length) ?? "";
+      if (name is "" or "index.html") {
         var page = new StringBuilder("<html><body><pre>");
         foreach (var f in new DirectoryInfo(Folder).GetFiles().OrderBy(f => f.Name))
           page.Append($"{f.LastWriteTime:M/d/yyyy h:mm tt} {f.Length} <a href=\"{f.Name}\">{f.Name}</a><br>");

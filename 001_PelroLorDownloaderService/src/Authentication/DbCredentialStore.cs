@@ -73,12 +73,6 @@ namespace PelroLor.Downloader.Service.Authentication
         /// </summary>
         public async Task<bool> SetAppCredential(string appId, string username, string secret, string label)
         {
-            var existing = await repository.GetCredentialAsync(appId);
-            if (existing != null && string.IsNullOrEmpty(existing.UserLabel))
-            {
-                throw new ArgumentException($"Credential {appId} is not an App credential.", nameof(appId));
-            }
-
             if (string.IsNullOrEmpty(username))
             {
                 return await RemoveCredential(appId);

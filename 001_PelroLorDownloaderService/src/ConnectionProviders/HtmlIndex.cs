@@ -117,10 +117,9 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
                     var link = node.Attributes["href"].Value;
                     // Only hrefs with a file extension count as downloads, so folder links and
                     // pages without one are skipped. Extensions are compared without the dot, e.g.
-                    // "report.PDF" gives "PDF", and the check is case sensitive while the ignore
-                    // list is lower-cased.
+                    // "report.PDF" gives "pdf", lower-cased like the ignore list.
                     if (!string.IsNullOrEmpty(link) && Path.HasExtension(link)
-                        && !ignoreExtensions.Contains(Path.GetExtension(link).Replace(".", "")))
+                        && !ignoreExtensions.Contains(Path.GetExtension(link).Replace(".", "").ToLower()))
                     {
                         Uri? validatedUrl = null;
                         try
@@ -210,7 +209,7 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
             // Records not yet saved locally sort first, then the highest Id, so a waiting record
             // is preferred over a finished one with the same URL.
             DownloadFile? matched = existingDownloads.Where(d => !string.IsNullOrWhiteSpace(d.FileUrl) && d.FileUrl.Equals(url))
-                .OrderByDescending(d => d.LocalFilename == null ? 0 : 1).ThenByDescending(d => d.Id).FirstOrDefault();
+                .OrderByDescending(d => d.LocalFilename == null ? 1 : 0).ThenByDescending(d => d.Id).FirstOrDefault();
             // Without a new timestamp, or when the match is still waiting, the match is returned
             // as is.
             if (newTimestamp != null && matched != null && matched.LocalFilename != null)

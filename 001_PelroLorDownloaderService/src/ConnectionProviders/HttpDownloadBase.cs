@@ -135,7 +135,8 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
         /// <returns></returns>
         protected virtual async Task<HttpResponseMessage> GetHttpResponseAsync(DownloadConnection connection, string requestUrl, CancellationToken cancellationToken)
         {
-            if (!requestUrl.StartsWith(connection.BaseUrl))
+            // Only a relative URL (e.g. Salesforce's /servlet/...) is taken from BaseUrl
+            if (!new Uri(requestUrl, UriKind.RelativeOrAbsolute).IsAbsoluteUri)
             {
                 requestUrl = connection.BaseUrl + requestUrl;
             }

@@ -126,7 +126,9 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 			}
 
 			// starts a one-time timer to run again after failure or success, another will be queued
-			updateTimer?.Change(GetMS(optionsMonitor.CurrentValue.AutoUpdateInterval), Timeout.Infinite);
+			// unless updates were disabled meanwhile
+			if (optionsMonitor.CurrentValue.AutoUpdateInterval > 0)
+				updateTimer?.Change(GetMS(optionsMonitor.CurrentValue.AutoUpdateInterval), Timeout.Infinite);
 		}
 
 		private async void LogTimerIntervalElapsed()

@@ -274,7 +274,9 @@ namespace PelroLor.Downloader.Service.ConnectionServices
                         targetFile.Close();
                         // A failed download leaves no partial file
                         if (download.StatusCode != DownloadStatusCode.Complete)
+                        {
                             File.Delete(targetFile.Name);
+                        }
                     }
                 }
 

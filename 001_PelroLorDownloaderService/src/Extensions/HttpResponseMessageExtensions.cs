@@ -36,9 +36,8 @@ namespace PelroLor.Downloader.Service.Extensions
 				// Such progress and contentLength much reporting Wow!
 				var progressWrapper = new Progress<long>(totalBytes => progress.Report((int)(100L * totalBytes / contentLength.Value)));
 				// Aims at about 50 progress reports per download, e.g. 400 MB / 50 / 80 KB = 102
-				// reads between reports; bodies under 4000 KB give 0, so no intermediate report
-				// fires and only the final 100 is sent.
-				int reportIterations = (int)(contentLength.Value / 50 / BUFFER_SIZE);
+				// reads between reports; bodies under 4000 KB report after every read.
+				int reportIterations = Math.Max(1, (int)(contentLength.Value / 50 / BUFFER_SIZE));
 
 				await download.CopyToAsync(destination, BUFFER_SIZE, progressWrapper, reportIterations, cancellationToken);
 				progress.Report(100);

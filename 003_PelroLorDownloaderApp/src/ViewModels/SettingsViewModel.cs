@@ -188,7 +188,7 @@ public class SettingsViewModel : BindableBase
         { "0", "Disabled" },
         { "20", "Every 20 minutes" },
         { "60", "Hourly" },
-        { "720", "Daily" }
+        { "1440", "Daily" }
     };
 
     public ObservableCollection<SystemAclViewModel> SystemAcls { get; private set; } = new ObservableCollection<SystemAclViewModel>();
