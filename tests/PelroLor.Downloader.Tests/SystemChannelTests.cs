@@ -50,14 +50,14 @@ public class SystemChannelTests : IClassFixture<ServiceHost> {
 
   [Fact]
   public async Task ValidationReportsEveryRangeErrorAtOnce() {
-    var bad = new SystemSettings { Autoupdateinterval = 721, Maximumretries = -1, Maxconcurrentdownloads = 0, Maxdaystokeepconnectionlogs = 366, Notifyfailureafterhours = 169 };
+    var bad = new SystemSettings { Autoupdateinterval = 1441, Maximumretries = -1, Maxconcurrentdownloads = 0, Maxdaystokeepconnectionlogs = 366, Notifyfailureafterhours = 169 };
     var response = await client.ValidateSystemSettingsAsync(bad);
     Assert.False(response.Success);
     foreach (var name in new[] { "AutoUpdateInterval", "MaximumRetries", "MaxConcurrentDownloads", "MaxDaysToKeepConnectionLogs", "NotifyFailureAfterHours" })
       Assert.Contains(name, response.Errors);
     Assert.Equal(5, response.Errors.Split(", ").Length);
 
-    var edge = new SystemSettings { Autoupdateinterval = 720, Maximumretries = 10, Maxconcurrentdownloads = 1, Maxdaystokeepconnectionlogs = 365, Notifyfailureafterhours = 0 };
+    var edge = new SystemSettings { Autoupdateinterval = 1440, Maximumretries = 10, Maxconcurrentdownloads = 1, Maxdaystokeepconnectionlogs = 365, Notifyfailureafterhours = 0 };
     Assert.Equal(new ValidationResponse { Success = true, Errors = "" }, await client.ValidateSystemSettingsAsync(edge));
   }
 
