@@ -25,7 +25,7 @@ public class AppClientTests : IClassFixture<ServiceHost> {
   }
 
   /// <summary>The App's container for a signed-in service (App.ConfigureServices).</summary>
-  private static ServiceProvider AppServices(string url, string token) {
+  internal static ServiceProvider AppServices(string url, string token) {
     var services = new ServiceCollection();
     services.AddSingleton<ILogger>(new LoggerConfiguration().CreateLogger());
     Func<Interceptor> interceptor = () => new ServiceAuthInterceptor(token);
@@ -41,13 +41,13 @@ public class AppClientTests : IClassFixture<ServiceHost> {
     return services.BuildServiceProvider();
   }
 
-  private static async Task Until(Func<Task<bool>> done, string what) =>
+  internal static async Task Until(Func<Task<bool>> done, string what) =>
     Assert.True(await ServiceHost.PollAsync(done, d => d), what);
 
-  private static Task<Connection> AddSiteAsync(ServiceClient client, IndexSite site) =>
-    client.AuthenticateConnectionAsync(new Connection { Name = "App " + Guid.NewGuid(), Baseurl = site.Url, Username = "", Secret = "", Providertype = "HtmlIndex", Providerapp = "" });
+  internal static Task<Connection> AddSiteAsync(ServiceClient client, IndexSite site, string downloadPath = "") =>
+    client.AuthenticateConnectionAsync(new Connection { Name = "App " + Guid.NewGuid(), Baseurl = site.Url, Username = "", Secret = "", Providertype = "HtmlIndex", Providerapp = "", Downloadpath = downloadPath });
 
-  private static async Task<DownloadOp> DownloadAsync(ServiceClient client, string connectionId) =>
+  internal static async Task<DownloadOp> DownloadAsync(ServiceClient client, string connectionId) =>
     (await client.GetConnectionListAsync()).Connections.Single(c => c.Id == connectionId).Downloads.SingleOrDefault();
 
   [Fact]
@@ -144,5 +144,32 @@ public class AppClientTests : IClassFixture<ServiceHost> {
     other.Dispose();
     await Assert.ThrowsAsync<OperationCanceledException>(client.GetConnectionListAsync);
     Assert.Equal(StatusCode.Unavailable, Assert.IsType<RpcException>(failed.Exception).StatusCode);
+  }
+}
+
+/// <summary>The App's save-file job over a completed download, in the licensed in-process service.</summary>
+[Collection(nameof(InProcessService))]
+public class AppClientInProcessTests {
+  private readonly InProcessService service;
+
+  public AppClientInProcessTests(InProcessService service) {
+    this.service = service;
+  }
+
+  [Fact]
+  public async Task SaveFileReplacesALargerExistingFileWithTheDownloadedBytes() {
+    using var site = new IndexSite();
+    site.Put("saved.txt", "new");
+    using var app = AppClientTests.AppServices(service.Url, service.Token);
+    var client = app.GetRequiredService<ServiceClient>();
+    var connection = await AppClientTests.AddSiteAsync(client, site, Directory.CreateTempSubdirectory("pelrolor-dl-").FullName);
+    await client.PerformConnectionActionAsync(connection, ConnectionAction.Refresh);
+    await client.StartDownloadAsync(await AppClientTests.DownloadAsync(client, connection.Id));
+    await AppClientTests.Until(async () => (await AppClientTests.DownloadAsync(client, connection.Id)).Status == "Complete", "not downloaded");
+
+    var target = Path.GetTempFileName();
+    File.WriteAllText(target, "older and longer");
+    await client.DownloadFileAsync(await AppClientTests.DownloadAsync(client, connection.Id), target, CancellationToken.None);
+    Assert.Equal("new", File.ReadAllText(target));
   }
 }

@@ -25,6 +25,7 @@ public sealed class InProcessService : IDisposable {
   private readonly IHost host;
 
   public string Url { get; }
+  public string Token { get; }
   public CallInvoker Invoker { get; }
   public IServiceProvider Services => host.Services;
 
@@ -36,9 +37,9 @@ public sealed class InProcessService : IDisposable {
     Url = $"https://localhost:{port}";
     host = Program.CreateHostBuilder(new[] { $"--DownloaderSettings:ServicePort={port}" }).Build();
     host.Start();
-    var token = ServiceHost.SignInAsync(Url, ServiceHost.TestUser).GetAwaiter().GetResult();
+    Token = ServiceHost.SignInAsync(Url, ServiceHost.TestUser).GetAwaiter().GetResult();
     Invoker = GrpcChannel.ForAddress(Url, new GrpcChannelOptions { HttpHandler = SslCertificateHelper.CreateHttpHandler() })
-      .Intercept(new ServiceAuthInterceptor(token));
+      .Intercept(new ServiceAuthInterceptor(Token));
   }
 
   public void Dispose() {

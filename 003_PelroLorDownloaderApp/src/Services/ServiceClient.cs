@@ -215,9 +215,8 @@ namespace PelroLor.Downloader.App.Services{
                 FileStream localData = null;
 
                 try{
-                    // OpenOrCreate writes from offset 0 over any existing file. Bytes beyond the
-                    // new length are not truncated.
-                    localData = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write);
+                    // Create replaces any existing file, so no old bytes are left beyond the new length.
+                    localData = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                     long bytesWritten = 0;
 
                     using (var call = client.GetDownloadFile(request, null, null, cancellationToken)) {

@@ -100,9 +100,8 @@ namespace PelroLor.Downloader.App.ViewModels
             logger.Information($"Disconnecting service due to connection failure: " + (e.Exception?.Message ?? "(unknown error)"));
 
             XamlDialogExtension.CancelAllDialogs();
-            // The message is waited on synchronously so the handler does not return before the
-            // dialog closes.
-            NotificationHelper.ShowMessageAsync("Service connection to " + url + " lost.").AsTask().Wait();
+            // Not waited on: the dialog needs the UI thread this handler runs on.
+            _ = NotificationHelper.ShowMessageAsync("Service connection to " + url + " lost.");
             e.Cancel = true;
         }
         private async void GetIsSettingsAllowed()
@@ -215,18 +214,13 @@ namespace PelroLor.Downloader.App.ViewModels
         {
             var alreadyExists = Connections.Contains(connection);
             var afterItem = Connections.Where(c => c.Name.CompareTo(connection.Name) > 0).FirstOrDefault();
-            // With no later item the target is the last index; for a new item this inserts before
-            // the current last element, e.g. [A, B] plus C gives [A, C, B].
-            var newIndex = afterItem != null ? Connections.IndexOf(afterItem) : Connections.Count - 1;
+            // With no later item the target is the end of the list.
+            var newIndex = afterItem != null ? Connections.IndexOf(afterItem) : Connections.Count;
 
             // don't reorder if connection is already in correct place
             if (alreadyExists)
             {
-                if (afterItem != null && Connections.IndexOf(connection) == newIndex - 1)
-                {
-                    return; // connection is already in correct place
-                }
-                else if (afterItem == null && Connections.IndexOf(connection) == newIndex)
+                if (Connections.IndexOf(connection) == newIndex - 1)
                 {
                     return; // connection is already in correct place
                 }
@@ -245,11 +239,6 @@ namespace PelroLor.Downloader.App.ViewModels
                 Connections.Remove(connection);
             }
 
-            // An empty list gives Count - 1 = -1, which Insert would reject.
-            if (newIndex < 0)
-            {
-                newIndex = 0;
-            }
             Connections.Insert(newIndex, connection);
         }
     }

@@ -222,6 +222,20 @@ public sealed partial class ConnectionPage : Page
     #region Datagrid context menu
 
     /// <summary>
+    /// Before the menu opens, its items take the DataContext of the row that was right-clicked;
+    /// outside a row no menu opens.
+    /// </summary>
+    private void DataExportsGrid_ContextRequested(UIElement sender, ContextRequestedEventArgs e)
+    {
+        var download = (e.OriginalSource as FrameworkElement)?.DataContext as DownloadViewModel;
+        foreach (var item in ((MenuFlyout)DataExportsGrid.ContextFlyout).Items)
+        {
+            item.DataContext = download;
+        }
+        e.Handled = download == null;
+    }
+
+    /// <summary>
     /// Each context menu handler relies on the flyout item's DataContext being the row's
     /// DownloadViewModel.
     /// </summary>

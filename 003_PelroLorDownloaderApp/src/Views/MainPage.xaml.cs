@@ -44,18 +44,18 @@ namespace PelroLor.Downloader.App.Views
     private void NewConnection_Authenticated(object sender, Connection connection)
     {
       var connectionModel = ViewModel.AddOrUpdateConnection(connection);
-      // Subscribe before navigating, so the new page's load is caught and a first-time folder
-      // prompt can follow the sign-in.
-      AppFrame.Loaded += Connection_FirstTimeLoad;
-
       NavigateToConnection(connectionModel.ConnectionId);
+
+      // The page put in the frame raises Loaded once it is shown, so a first-time folder prompt
+      // can follow the sign-in.
+      ((FrameworkElement)AppFrame.Content).Loaded += Connection_FirstTimeLoad;
     }
 
     private async void Connection_FirstTimeLoad(object sender, RoutedEventArgs e)
     {
       // Detach first so the folder prompt runs only for this one navigation; later Loaded events
-      // of the frame must not ask again.
-      AppFrame.Loaded -= Connection_FirstTimeLoad;
+      // of the page must not ask again.
+      ((FrameworkElement)sender).Loaded -= Connection_FirstTimeLoad;
 
       if (AppFrame.Content is ConnectionPage page)
       {
