@@ -89,7 +89,7 @@ namespace PelroLor.Downloader.Service
             var addresses = new List<IPAddress>();
 
             // semi-colon separated
-            foreach (var addr in listenAddress.Split(";"))
+            foreach (var addr in listenAddress.Split(";", StringSplitOptions.TrimEntries))
             {
                 // "*" wins over every other entry: earlier addresses are discarded and later ones
                 // are never read.
@@ -101,8 +101,7 @@ namespace PelroLor.Downloader.Service
                     break;
                 }
 
-                // Trim is applied only for this comparison; other entries are parsed or resolved
-                // untrimmed, so spaces around ';' can break them.
+                // Entries are trimmed, so spaces around ';' are allowed.
                 if (addr.ToLower().Trim().Equals("localhost"))
                 {
                     // IPv4 for gRPC current client / server compatibility

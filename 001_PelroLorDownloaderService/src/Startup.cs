@@ -165,8 +165,9 @@ namespace PelroLor.Downloader.Service
             .AddJwtBearer(o =>
             {
                 o.TokenValidationParameters = authenticationValidator.GetValidationParameters();
-                // The custom validator is added next to the default parameters, so its own checks
-                // take part in token validation.
+                // The custom validator replaces the default handler, so every token goes through
+                // its checks.
+                o.SecurityTokenValidators.Clear();
                 o.SecurityTokenValidators.Add(authenticationValidator);
                 o.UseSecurityTokenValidators = true;
             });

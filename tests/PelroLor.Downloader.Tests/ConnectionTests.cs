@@ -100,6 +100,13 @@ public class ConnectionTests : IClassFixture<ServiceHost> {
 
     var e = await Assert.ThrowsAsync<RpcException>(() => client.ReauthenticateConnectionAsync(new Connection { Id = newId, Baseurl = site.Url + "none/" }).ResponseAsync);
     Assert.Equal(StatusCode.NotFound, e.StatusCode);
+
+    // another connection cannot move to an id that this one holds
+    using var other = new IndexSite();
+    var second = await Add(other.Url);
+    e = await Assert.ThrowsAsync<RpcException>(() => client.ReauthenticateConnectionAsync(new Connection { Id = newId, Baseurl = other.Url, Username = "", Secret = "" }).ResponseAsync);
+    Assert.Equal(StatusCode.Internal, e.StatusCode);
+    Assert.Equal(other.Url, (await Get(second.Id)).Baseurl);
   }
 
   [Fact]

@@ -104,8 +104,13 @@ namespace PelroLor.Downloader.Service.Authorization
                         var userAccount = new NTAccount(claim.Value);
                         if (userAccount.IsValidTargetType(typeof(SecurityIdentifier)))
                         {
-                            var principal = userAccount.Translate(typeof(SecurityIdentifier));
-                            var userSecurityIdentifier = principal as SecurityIdentifier;
+                            // A name that maps to no account matches no entry.
+                            SecurityIdentifier userSecurityIdentifier = null;
+                            try
+                            {
+                                userSecurityIdentifier = userAccount.Translate(typeof(SecurityIdentifier)) as SecurityIdentifier;
+                            }
+                            catch (IdentityNotMappedException) { }
                             if (userSecurityIdentifier != null && this.accessControlEntries.Any(ace => ace.SID == userSecurityIdentifier.Value))
                             {
                                 aclMatch = true;

@@ -69,7 +69,7 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
 
             // Redirects are not followed by the client, so a 301 or 302 arrives here as a failure
             // rather than as the target page.
-            var response = await GetHttpResponseAsync(connection, url.OriginalString, cancellationToken);
+            using var response = await GetHttpResponseAsync(connection, url.OriginalString, cancellationToken);
             if (!response.IsSuccessStatusCode)
             {
                 var reason = $"{(int)response.StatusCode} {response.ReasonPhrase}";

@@ -77,7 +77,7 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
             // cookies and credential.
             CheckProviderType(download.Connection.ProviderType);
 
-            var response = await GetHttpResponseAsync(download.Connection, download.FileUrl, cancellationToken);
+            using var response = await GetHttpResponseAsync(download.Connection, download.FileUrl, cancellationToken);
             if (!response.IsSuccessStatusCode)
             {
                 logger.LogError($"{nameof(DownloadFileAsync)}: request failed with status {(int)response.StatusCode} {response.ReasonPhrase}");
@@ -145,29 +145,28 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
 
             var cookies = await GetCookies(connection);
             var credential = await GetNetworkCredentials(connection);
-            // Auto redirect is off, so callers see 3xx responses directly.
-            using (var handler = new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false, Credentials = credential })
-            using (var httpClient = new HttpClient(handler) { BaseAddress = url })
+            // Auto redirect is off, so callers see 3xx responses directly. The handler and client
+            // are not disposed here: the caller reads the response body through them afterwards and
+            // disposes the response.
+            var handler = new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false, Credentials = credential };
+            var httpClient = new HttpClient(handler) { BaseAddress = url };
+            httpClient.DefaultRequestHeaders.AddDownloaderUserAgent();
+            // ResponseHeadersRead returns once headers arrive, so a large body can be streamed
+            // to the file without buffering it in memory.
+            var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            // A 401 with a WWW-Authenticate challenge is retried once on the same handler,
+            // which can answer the challenge with the credential. Without a credential the 401
+            // is returned as is.
+            if (credential != null && response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                httpClient.DefaultRequestHeaders.AddDownloaderUserAgent();
-                // ResponseHeadersRead returns once headers arrive, so a large body can be streamed
-                // to the file without buffering it in memory.
-                var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
-                // A 401 with a WWW-Authenticate challenge is retried once on the same handler,
-                // which can answer the challenge with the credential. Without a credential the 401
-                // is returned as is.
-                if (credential != null && response.StatusCode == HttpStatusCode.Unauthorized)
+                if (response.Headers.WwwAuthenticate != null)
                 {
-                    if (response.Headers.WwwAuthenticate != null)
-                    {
-                        response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
-                    }
+                    response.Dispose();
+                    response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
                 }
-
-                // The response is returned after the client and handler are disposed; its content
-                // is read afterwards by the caller.
-                return response;
             }
+
+            return response;
         }
 
         /// <summary>

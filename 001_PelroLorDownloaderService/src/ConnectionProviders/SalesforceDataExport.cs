@@ -57,7 +57,7 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
             _ = connection ?? throw new ArgumentNullException(nameof(connection));
             CheckProviderType(connection.ProviderType);
 
-            var response = await GetHttpResponseAsync(connection, dataExportUrl, cancellationToken);
+            using var response = await GetHttpResponseAsync(connection, dataExportUrl, cancellationToken);
             var content = await response.Content.ReadAsStringAsync();
 
             // Only lines starting with the export servlet path count as files; blank lines and
@@ -150,6 +150,7 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
                 logger.LogDebug($"GetHttpResponseAsync: invalid response, refreshing Session to try again.");
 
                 ClearCookies(connection.Id);
+                response.Dispose();
                 response = await base.GetHttpResponseAsync(connection, requestUrl, cancellationToken);
 
                 await IsValidHttpResponseAsync(response, true);

@@ -92,7 +92,8 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
 			reapTimer?.Change(Timeout.Infinite, 0);
 
-			return Task.CompletedTask;
+			// Cancels the stopping token, and with it a refresh in progress.
+			return base.StopAsync(cancellationToken);
 		}
 
 		public override void Dispose()
@@ -126,8 +127,8 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 			}
 
 			// starts a one-time timer to run again after failure or success, another will be queued
-			// unless updates were disabled meanwhile
-			if (optionsMonitor.CurrentValue.AutoUpdateInterval > 0)
+			// unless updates were disabled or the service stopped meanwhile
+			if (optionsMonitor.CurrentValue.AutoUpdateInterval > 0 && !cancellationTokenSource.IsCancellationRequested)
 				updateTimer?.Change(GetMS(optionsMonitor.CurrentValue.AutoUpdateInterval), Timeout.Infinite);
 		}
 

@@ -69,7 +69,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
 		/// <summary>
 		/// Subscribers first see the old id deleted, then the same object under the new id as an
-		/// update; the result is always false.
+		/// update; the result tells whether the move and the update succeeded.
 		/// </summary>
 		public async Task<bool> ChangeConnectionIdAsync(DownloadConnection connection, string newId)
 		{
@@ -80,10 +80,10 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
 			// add the new one
 			connection.IsDeleted = false;
-			await base.ChangeConnectionIdAsync(connection, newId);
-			await UpdateConnectionAsync(connection);
+			bool changed = await base.ChangeConnectionIdAsync(connection, newId);
+			bool updated = await UpdateConnectionAsync(connection);
 
-			return false;
+			return changed && updated;
 		}
 
 		public async Task<bool> UpdateConnectionAsync(DownloadConnection connection)

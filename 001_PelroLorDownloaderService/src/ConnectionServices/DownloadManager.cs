@@ -125,11 +125,11 @@ namespace PelroLor.Downloader.Service.ConnectionServices
         {
             const string methodName = nameof(CancelDownload);
 
-            if (inProgress.ContainsKey(download.Id))
+            if (inProgress.TryGetValue(download.Id, out var cancelSource))
             {
                 try
                 {
-                    inProgress[download.Id].Cancel();
+                    cancelSource.Cancel();
                     logger.LogDebug($"{methodName}: Canceled download {download.Id}.");
                 }
                 catch (Exception ex)
@@ -284,8 +284,8 @@ namespace PelroLor.Downloader.Service.ConnectionServices
             }
             finally
             {
-                cancelTokenSource.Dispose();
                 inProgress.TryRemove(download.Id, out var removed);
+                cancelTokenSource.Dispose();
             }
         }
 

@@ -67,7 +67,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
         /// </summary>
         public void Dispose()
         {
-            foreach(var subscriber in subscribers)
+            foreach(var subscriber in Snapshot())
             {
                 subscriber.Cancel();
             }
@@ -76,7 +76,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
         public void RemoveSubscriber(string requestId)
         {
             // Request ids are compared exactly. An unknown id does nothing.
-            var subscriber = subscribers.FirstOrDefault(s => s.Id.Equals(requestId));
+            var subscriber = Snapshot().FirstOrDefault(s => s.Id.Equals(requestId));
             if (subscriber != null)
             {
                 subscriber.Cancel();
@@ -109,7 +109,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
                 T message = mapper.Map<MappedType, T>(dataObject);
                 // Each message is mapped once and then offered to every subscriber, and each
                 // subscriber checks its own user's rights before sending.
-                foreach (var receiver in subscribers)
+                foreach (var receiver in Snapshot())
                 {
                     try
                     {
@@ -126,6 +126,18 @@ namespace PelroLor.Downloader.Service.ConnectionServices
             catch (AutoMapper.AutoMapperMappingException e)
             {
                 logger.LogError(e, $"{nameof(SendMessage)}: failed to convert {typeof(MappedType).ToString()} to {typeof(T).ToString()}.");
+            }
+        }
+
+        /// <summary>
+        /// A copy taken under the collection's lock, so a client subscribing or leaving meanwhile
+        /// does not break a loop over the subscribers.
+        /// </summary>
+        private OutboundStreamBuffer<T>[] Snapshot()
+        {
+            lock (subscribers.SyncRoot)
+            {
+                return subscribers.ToArray();
             }
         }
     }

@@ -30,9 +30,8 @@ namespace PelroLor.Downloader.Service.Helpers
 			var match = Regex.Match(currentJson, "\""+ jsonSettingsName + "\"\\s*:\\s*({.*?})", RegexOptions.Singleline);
 			if (match.Success)
 			{
-				// Replaces every occurrence of the matched text in the file, not only the one
-				// under this section name.
-				currentJson = currentJson.Replace(match.Groups[1].Value, json);
+				// Replaces only the matched text under this section name.
+				currentJson = currentJson.Remove(match.Groups[1].Index, match.Groups[1].Length).Insert(match.Groups[1].Index, json);
 			}
 			else
 			{

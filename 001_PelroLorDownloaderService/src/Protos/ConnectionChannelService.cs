@@ -129,7 +129,10 @@ namespace PelroLor.Downloader.Service.Protos
                 // New Id for connection (if changed)
                 if (!connection.Id.Equals(request.Id))
                 {
-                    await repository.ChangeConnectionIdAsync(connection, request.Id);
+                    if (!await repository.ChangeConnectionIdAsync(connection, request.Id))
+                    {
+                        throw new Exception("unknown error");
+                    }
                 }
 
                 return new Ack();
