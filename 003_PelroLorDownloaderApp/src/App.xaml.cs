@@ -274,14 +274,14 @@ namespace PelroLor.Downloader.App
             var VERSION = AppConfig.GetVersionString();
             var dataDir = AppConfig.GetDataDirPath();
             var logsDir = "Downloader_Logs";
-            // The date is fixed when the logger is created, because the logger is built once. A
-            // session running past midnight keeps writing to the file named for its start day.
-            var logFilePath = System.IO.Path.Combine(dataDir, logsDir, $"log-{DateTime.Now:yyyyMMdd}.txt");
+            // One file a day (log-yyyyMMdd.txt), so the retention limit deletes the oldest days.
+            var logFilePath = System.IO.Path.Combine(dataDir, logsDir, "log-.txt");
 
             ILogger log = new LoggerConfiguration()
                .MinimumLevel.Is(settings.SerilogEventLevel())
                .Enrich.FromLogContext()
                .WriteTo.File(logFilePath,
+                       rollingInterval: RollingInterval.Day,
                        fileSizeLimitBytes: 1073741824, //1GB
                        shared: true,
                        retainedFileCountLimit: settings.MaximumLogDays)

@@ -93,6 +93,15 @@ public class AppClientTests : IClassFixture<ServiceHost> {
   }
 
   [Fact]
+  public void ASecondSubscribeAndAFailedUnsubscribeRaiseNothing() {
+    // Synchronous, so that the test runner takes up what the App's async void methods raise
+    var client = AppServices($"https://127.0.0.1:{ServiceHost.FreePort()}", "").GetRequiredService<ServiceClient>();
+    client.SubscribeServiceEvents(ServiceClient.SubscriptionType.Connection);
+    client.SubscribeServiceEvents(ServiceClient.SubscriptionType.Connection);
+    client.UnsubscribeServiceEvents(ServiceClient.SubscriptionType.Connection);
+  }
+
+  [Fact]
   public async Task QueuedDownloadGoesBackToWaitUnlicensedAndIgnoreThenRequeueFollowTheStatusRules() {
     using var site = new IndexSite();
     site.Put("export.zip", "zip");

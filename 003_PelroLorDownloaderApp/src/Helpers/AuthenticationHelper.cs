@@ -137,7 +137,8 @@ namespace PelroLor.Downloader.App.Helpers
             }
             catch (Exception ex)
             {
-                if (ex.Message.Contains("Element not found"))
+                // Element not found (HRESULT 0x80070490), whatever the display language
+                if (ex.HResult == unchecked((int)0x80070490))
                     return null;
                 else
                 {

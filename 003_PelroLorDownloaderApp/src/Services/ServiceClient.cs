@@ -536,16 +536,22 @@ namespace PelroLor.Downloader.App.Services{
                     var client = scope.ServiceProvider.GetRequiredService<UpdateChannel.UpdateChannelClient>();
                     IdentifiedRequest request = GetIdentifiedRequest();
 
-                    switch(subscriptionType) {
-                        case SubscriptionType.Connection:
-                            await client.UnSubscribeConnectionUpdatesAsync(request);
-                            break;
-                        case SubscriptionType.Download:
-                            await client.UnSubscribeDownloadUpdatesAsync(request);
-                            break;
-                        case SubscriptionType.Notification:
-                            await client.UnSubscribeNotificationsAsync(request);
-                            break;
+                    // A failed request is logged: it would escape this async void method.
+                    try {
+                        switch(subscriptionType) {
+                            case SubscriptionType.Connection:
+                                await client.UnSubscribeConnectionUpdatesAsync(request);
+                                break;
+                            case SubscriptionType.Download:
+                                await client.UnSubscribeDownloadUpdatesAsync(request);
+                                break;
+                            case SubscriptionType.Notification:
+                                await client.UnSubscribeNotificationsAsync(request);
+                                break;
+                        }
+                    }
+                    catch(Exception ex) {
+                        logger.Error(ex, $"Failed to unsubscribe {subscriptionType}.");
                     }
                 }
             }
@@ -558,9 +564,11 @@ namespace PelroLor.Downloader.App.Services{
         /// </summary>
         private async void SubscribeServiceEvents(SubscriptionType subscriptionType, List<DateTime> previousAttempts) {
             if(subscriptionCts.ContainsKey(subscriptionType)) {
-                // A second subscribe for a type that is already active is rejected. The entry is
-                // removed only after the stream ends.
-                throw new InvalidOperationException("Already subscribed, only one subscription allowed at a time.");
+                // A second subscribe for a type that is already active is rejected and logged: an
+                // exception would escape this async void method. The entry is removed only after
+                // the stream ends.
+                logger.Error($"Already subscribed to {subscriptionType}, only one subscription allowed at a time.");
+                return;
             }
             subscriptionCts[subscriptionType] = new CancellationTokenSource();
             

@@ -43,6 +43,7 @@ public sealed partial class OAuthAppDialog : ContentDialog
         Credentials = new AppCredentialViewModel();
         if (credentials != null)
         {
+            Credentials.Id = credentials.Id;
             Credentials.Label = credentials.Label;
             Credentials.ConsumerKey = credentials.ConsumerKey;
             Credentials.ConsumerSecret = credentials.ConsumerSecret;

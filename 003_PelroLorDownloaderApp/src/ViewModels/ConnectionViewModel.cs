@@ -60,6 +60,7 @@ namespace PelroLor.Downloader.App.ViewModels
                 if (!this.connection.Downloadpath.Equals(value))
                 {
                     this.UpdateConnectionProperty(nameof(Downloadpath), value);
+                    OnPropertyChanged(nameof(IsDownloadPathSet));
                 }
             }
         }
@@ -95,7 +96,7 @@ namespace PelroLor.Downloader.App.ViewModels
             {
                 if (!this.connection.Emailnotify.Equals(value))
                 {
-                    this.UpdateConnectionProperty(nameof(Connection.Emailnotify), value);
+                    this.UpdateConnectionProperty(nameof(Connection.Emailnotify), value, nameof(IsEmailNotificationEnabled));
                 }
             }
         }
@@ -107,7 +108,7 @@ namespace PelroLor.Downloader.App.ViewModels
             {
                 if (!this.connection.Emailto.Equals(value))
                 {
-                    this.UpdateConnectionProperty(nameof(Connection.Emailto), value);
+                    this.UpdateConnectionProperty(nameof(Connection.Emailto), value, nameof(EmailToAddresses));
                 }
             }
         }
@@ -209,6 +210,7 @@ namespace PelroLor.Downloader.App.ViewModels
         public async void RefreshLogAsync()
         {
             this.Logs.Clear();
+            IsLogsLimited = true;
             await this.LoadMoreLogEntriesAsync();
         }
 
@@ -268,6 +270,11 @@ namespace PelroLor.Downloader.App.ViewModels
                 await this.serviceClient.PerformConnectionActionAsync(this.connection, ConnectionAction.Refresh);
             }
             catch (OperationCanceledException) { }
+            catch (Exception ex)
+            {
+                this.logger.Error(ex, $"Failed to refresh connection {Name}");
+                await NotificationHelper.ShowMessageAsync($"Failed to refresh connection: {ex.Message}");
+            }
         }
         /// <summary>
         /// Starts each allowed download in turn. One failure does not stop the rest; all errors are
@@ -439,6 +446,7 @@ namespace PelroLor.Downloader.App.ViewModels
 
                 this.connection.Username = cloneConnection.Username;
                 OnPropertyChanged(nameof(Username));
+                OnPropertyChanged(nameof(IsAuthenticated));
             }
             catch (Exception ex)
             {
@@ -493,12 +501,13 @@ namespace PelroLor.Downloader.App.ViewModels
 
         /// <summary>
         /// Writes one Connection property by name through reflection, pushes the whole connection
-        /// to the service, and raises PropertyChanged only after the save succeeds. The name must
+        /// to the service, and raises PropertyChanged (under changedName when the view model's
+        /// property has another name) only after the save succeeds. The name must
         /// match a public writable Connection property whose type is exactly T, or
         /// ArgumentException is thrown. Because this is async void, callers cannot await it or
         /// catch its exceptions.
         /// </summary>
-        private async void UpdateConnectionProperty<T>(string propertyName, T value)
+        private async void UpdateConnectionProperty<T>(string propertyName, T value, string? changedName = null)
         {
             var pi = this.connection.GetType().GetProperty(propertyName,
                 BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty);
@@ -529,7 +538,7 @@ namespace PelroLor.Downloader.App.ViewModels
                 try
                 {
                     await this.serviceClient.UpdateConnectionAsync(this.connection);
-                    this.OnPropertyChanged(propertyName);
+                    this.OnPropertyChanged(changedName ?? propertyName);
                 }
                 catch (Exception ex)
                 {

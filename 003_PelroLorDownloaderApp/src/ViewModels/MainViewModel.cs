@@ -205,6 +205,10 @@ namespace PelroLor.Downloader.App.ViewModels
             }
             catch (OperationCanceledException)
             { /* ignore */ }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "Failed to load the connection list.");
+            }
         }
         /// <summary>
         /// Keeps Connections sorted by Name with ordinal-aware CompareTo. newIndex is the position

@@ -99,11 +99,9 @@ namespace PelroLor.Downloader.App.ViewModels
                     throw new Exception("Host is required");
                 }
 
-                // Only negative values are certain to be rejected here; the upper bound check
-                // accepts 65536.
-                if (_servicePort < 0 || _servicePort > 65536)
+                if (_servicePort < 0 || _servicePort > 65535)
                 {
-                    throw new Exception("Port must be between 0 and 65536");
+                    throw new Exception("Port must be between 0 and 65535");
                 }
 
                 // Rejects strings that are neither a DNS name nor an IP address.

@@ -130,7 +130,7 @@ public sealed partial class ConnectionPage : Page
 
         //update pagetitle
         PageTitleEdit.Visibility = Visibility.Visible;
-        PageTitleEdit.MinWidth = PageTitleEdit.ActualWidth; //set to current size or it will jump when losing 'PageTitle'
+        PageTitleEdit.MinWidth = PageTitle.ActualWidth; //set to current size or it will jump when losing 'PageTitle'
         PageTitleEdit.Focus(FocusState.Programmatic);
         PageTitleEdit.SelectAll();
     }
