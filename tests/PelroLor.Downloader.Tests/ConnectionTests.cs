@@ -1,6 +1,8 @@
 using System.Net;
+using System.Net.Sockets;
 using Grpc.Core;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using PelroLor.Downloader.Data.Data;
 using PelroLor.Downloader.Data.Models;
 using PelroLor.Downloader.Service.ConnectionServices;
@@ -389,6 +391,28 @@ public class ConnectionInProcessTests {
 
     await scope.ServiceProvider.GetRequiredService<ConnectionManager>().ReapConnectionLogs();
     Assert.Equal(new[] { "new" }, (await data.GetConnectionLogAsync(connectionId, 0, 10)).Select(l => l.Message));
+  }
+
+  [Fact]
+  public async Task StoppingTheAutoUpdateCancelsARunningRefresh() {
+    // a site that takes the request and never answers
+    var site = new TcpListener(IPAddress.Loopback, 0);
+    site.Start();
+    try {
+      await client.AuthenticateConnectionAsync(new Connection { Name = "Silent", Baseurl = $"http://127.0.0.1:{((IPEndPoint)site.LocalEndpoint).Port}/", Providertype = "HtmlIndex" });
+      var auto = service.Services.GetServices<IHostedService>().OfType<AutoUpdateService>().Single();
+      auto.EnableTimer(1, isTestMs: true);
+      using var request = await site.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(30));
+      await auto.StopAsync(CancellationToken.None);
+
+      // the refresh lets go of the request: its connection closes
+      using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+      try {
+        while (await request.GetStream().ReadAsync(new byte[4096], cts.Token) > 0) { }
+      } catch (IOException) { }
+    } finally {
+      site.Stop();
+    }
   }
 
   private async Task<List<DownloadOp>> Downloads(string id) {
