@@ -396,23 +396,21 @@ public class ConnectionInProcessTests {
   [Fact]
   public async Task StoppingTheAutoUpdateCancelsARunningRefresh() {
     // a site that takes the request and never answers
-    var site = new TcpListener(IPAddress.Loopback, 0);
+    using var site = new TcpListener(IPAddress.Loopback, 0);
     site.Start();
-    try {
-      await client.AuthenticateConnectionAsync(new Connection { Name = "Silent", Baseurl = $"http://127.0.0.1:{((IPEndPoint)site.LocalEndpoint).Port}/", Providertype = "HtmlIndex" });
-      var auto = service.Services.GetServices<IHostedService>().OfType<AutoUpdateService>().Single();
-      auto.EnableTimer(1, isTestMs: true);
-      using var request = await site.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(30));
-      await auto.StopAsync(CancellationToken.None);
+    await client.AuthenticateConnectionAsync(new Connection { Name = "Silent", Baseurl = $"http://127.0.0.1:{((IPEndPoint)site.LocalEndpoint).Port}/", Providertype = "HtmlIndex" });
+    var auto = service.Services.GetServices<IHostedService>().OfType<AutoUpdateService>().Single();
+    auto.EnableTimer(1, isTestMs: true);
+    using var request = await site.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(30));
+    // the request is sent: a connection still opening would outlive a cancel in the client's pool
+    using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+    Assert.True(await request.GetStream().ReadAsync(new byte[4096], cts.Token) > 0);
+    await auto.StopAsync(CancellationToken.None);
 
-      // the refresh lets go of the request: its connection closes
-      using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));
-      try {
-        while (await request.GetStream().ReadAsync(new byte[4096], cts.Token) > 0) { }
-      } catch (IOException) { }
-    } finally {
-      site.Stop();
-    }
+    // the refresh lets go of the request: its connection closes
+    try {
+      while (await request.GetStream().ReadAsync(new byte[4096], cts.Token) > 0) { }
+    } catch (IOException) { }
   }
 
   private async Task<List<DownloadOp>> Downloads(string id) {
