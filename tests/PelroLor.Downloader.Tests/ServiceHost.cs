@@ -52,7 +52,7 @@ public class ServiceHost : IDisposable {
   }
 
   public static string ServiceBuildFolder =>
-    AppContext.BaseDirectory.Replace(Path.Combine("tests", "PelroLor.Downloader.Tests"), "001_PelroLorDownloaderService");
+    AppContext.BaseDirectory.Replace(Path.Combine("tests", "PelroLor.Downloader.Tests"), "PelroLor.Downloader.Service");
 
   /// <summary>Signs in at /auth as the App's AuthenticationHelper does and returns the token.</summary>
   public static async Task<string> SignInAsync(string url, ICredentials credentials) {
