@@ -261,6 +261,8 @@ public class SystemNotificationTests : IClassFixture<MailingServiceHost> {
 
   [Fact]
   public async Task AFailedRefreshReachesTheSubscribersAndTheConnectionsAddress() {
+    // The licence notice of the service's start is sent before it is mailed: wait for it, so it is not the one received here.
+    Assert.True(host.Mail.WaitFor("Subject: Un-licensed"), host.Mail.Received);
     var updates = new UpdateChannel.UpdateChannelClient(host.Invoker);
     var request = new IdentifiedRequest { Id = Guid.NewGuid().ToString() };
     using var stream = updates.SubscribeNotifications(request);
