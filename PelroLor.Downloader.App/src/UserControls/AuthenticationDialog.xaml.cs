@@ -67,15 +67,15 @@ public sealed partial class AuthenticationDialog
 
 	public NetworkCredential GetCredentials()
 	{
-		string text = null;
-		string input = UserName;
-		if (input.Contains("\\"))
+		string domain = null;
+		string username = UserName;
+		if (username.Contains("\\"))
 		{
-			string[] array = input.Split("\\");
-			text = (string.IsNullOrEmpty(array[0]) ? null : array[0]);
-			input = array[1];
+			string[] userSplit = username.Split("\\");
+			domain = (string.IsNullOrEmpty(userSplit[0]) ? null : userSplit[0]);
+			username = userSplit[1];
 		}
-		return new NetworkCredential(input, UserSecret, text);
+		return new NetworkCredential(username, UserSecret, domain);
 	}
 
 	private void SetPrimaryButtonState()
