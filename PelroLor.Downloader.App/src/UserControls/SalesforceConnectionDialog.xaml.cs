@@ -113,7 +113,7 @@ public partial class SalesforceConnectionDialog : ContentDialog, INotifyProperty
                 AppOptions = appCredentials!.Credentials!.ToDictionary(a => a.Id, a => a.Label);
                 // The handler is attached only after options exist, so setting SelectedApp here
                 // also sets OAuthHelper.AppId through it.
-                PropertyChanged += SalesforceLoginDialog_PropertyChanged;
+                PropertyChanged += SalesforceConnectionDialog_PropertyChanged;
                 if (!string.IsNullOrEmpty(SelectedApp))
                 {
                     // A selection made before the options loaded is re-announced, so the handler
@@ -144,7 +144,7 @@ public partial class SalesforceConnectionDialog : ContentDialog, INotifyProperty
         }
     }
 
-    private void SalesforceLoginDialog_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+    private void SalesforceConnectionDialog_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
         if (e.PropertyName == nameof(SelectedApp))
         {
