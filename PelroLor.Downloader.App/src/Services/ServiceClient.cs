@@ -299,9 +299,9 @@ namespace PelroLor.Downloader.App.Services{
                 (client, request, cancellationToken) => client.GetMailSettingsAsync(request, null, null, cancellationToken));
         }
 
-        public async Task<Ack> SetMailSettingsAsync(MailSettings systemSettings){
+        public async Task<Ack> SetMailSettingsAsync(MailSettings mailSettings){
             return await MakeRequest<SystemChannel.SystemChannelClient, MailSettings, Ack>(
-                systemSettings,
+                mailSettings,
                 nameof(SetMailSettingsAsync), 
                 (client, request, cancellationToken) => client.SetMailSettingsAsync(request, null, null, cancellationToken));
         }
