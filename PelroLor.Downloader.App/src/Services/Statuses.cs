@@ -31,9 +31,9 @@ namespace PelroLor.Downloader.App.Services
         {
             try
             {
-                StatusList l = await serviceClient.GetStatusListAsync();
+                StatusList statusList = await serviceClient.GetStatusListAsync();
                 statusDefs.Clear();
-                foreach (StatusDef def in l.Statuses)
+                foreach (StatusDef def in statusList.Statuses)
                 {
                     statusDefs.Add(def.Code, def.Label);
                 }
