@@ -39,7 +39,7 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
         /// <param name="typeName">String identifier for registry, ie "Salesforce".</param>
         /// <param name="providerType">A Type (ie the Type for SalesforceDataExport) to register.</param>
         /// <exception cref="ArgumentNullException">If required params are empty.</exception>
-        /// <exception cref="ArgumentException">If providerType is not an IDataExportProvider.</exception>
+        /// <exception cref="ArgumentException">If providerType is not an IConnectionProvider.</exception>
         public static void Register(string typeName, Type providerType)
         {
             // The type name must be non-empty; ArgumentNullException is thrown for an empty string
@@ -53,7 +53,7 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
             // cast to that interface cannot yield null for a registered type.
             if (!typeof(IConnectionProvider).IsAssignableFrom(providerType))
             {
-                throw new ArgumentException("Type '" + providerType.ToString() + "' does not implement IDataExportProvider", nameof(providerType));
+                throw new ArgumentException("Type '" + providerType.ToString() + "' does not implement IConnectionProvider", nameof(providerType));
             }
 
             providers[typeName] = providerType;
