@@ -237,14 +237,13 @@ namespace PelroLor.Downloader.Service.ConnectionProviders
                 int elapsed = (int)Math.Floor(DateTime.UtcNow.Subtract(delayRefs[connection.Id]).TotalSeconds);
                 if (elapsed < delay)
                 {
-                    // Despite the name, this value is in seconds.
-                    var delayMs = delay - elapsed;
+                    var delaySeconds = delay - elapsed;
 
-                    logger.LogInformation($"{nameof(DownloadFileAsync)}: [{connection.Name}] waiting {delayMs} seconds to satisfy Salesforce download delay (last file at {delayRefs[connection.Id]} UTC).");
+                    logger.LogInformation($"{nameof(DownloadFileAsync)}: [{connection.Name}] waiting {delaySeconds} seconds to satisfy Salesforce download delay (last file at {delayRefs[connection.Id]} UTC).");
 
                     // The slot is reserved before waiting, so a concurrent call for the same
                     // connection measures from this download's planned start and queues after it.
-                    var thisDownloadStart = DateTime.UtcNow.AddSeconds(delayMs);
+                    var thisDownloadStart = DateTime.UtcNow.AddSeconds(delaySeconds);
                     delayRefs[connection.Id] = thisDownloadStart;
 
                     // Reports progress 0 each second so callers see the download is alive while it

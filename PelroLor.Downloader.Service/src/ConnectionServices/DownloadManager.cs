@@ -196,7 +196,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 
             using var scope = scopeFactory.CreateScope();
 
-            var connection = scope.Get<ProviderFactory>().GetProvider(download.Connection.ProviderType);
+            var provider = scope.Get<ProviderFactory>().GetProvider(download.Connection.ProviderType);
             var cancelTokenSource = new CancellationTokenSource();
             FileStream targetFile = null;
             IDataService dataService = scope.Get<IDataService>();
@@ -237,7 +237,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
                 {
                     targetFile = CreateTargetFile(download);
 
-                    await connection.DownloadFileAsync(download, targetFile, new Progress<int>(progressHandler), cancelTokenSource.Token);
+                    await provider.DownloadFileAsync(download, targetFile, new Progress<int>(progressHandler), cancelTokenSource.Token);
                     // A provider returns without an error when cancelled before it starts
                     cancelTokenSource.Token.ThrowIfCancellationRequested();
 

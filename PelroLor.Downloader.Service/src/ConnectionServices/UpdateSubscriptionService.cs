@@ -115,7 +115,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
                     {
                         // Only queued, so one slow client does not hold up the others; a
                         // canceled or failing receiver is caught below.
-                        receiver.SendMessageIfAuthorizedAsync(message, accessList);
+                        receiver.SendMessageIfAuthorized(message, accessList);
                     }
                     catch (Exception e)
                     {

@@ -6,7 +6,7 @@ using Microsoft.Extensions.Options;
 using System;
 using System.Linq;
 using DownloaderData = PelroLor.Downloader.Data.Models;
-using FileData = PelroLor.Downloader.ServiceDefinitions;
+using Messages = PelroLor.Downloader.ServiceDefinitions;
 using Auth = PelroLor.Downloader.Service.Authorization;
 
 namespace PelroLor.Downloader.Service.Helpers
@@ -75,28 +75,28 @@ namespace PelroLor.Downloader.Service.Helpers
         private void MapAccessControl(IMapperConfigurationExpression config)
         {
             // An entry is built from its Sid alone, and Displayname in the message is not read.
-            config.CreateMap<FileData.AccessEntry, Auth.AccessControlEntry>().ConstructUsing(ae => Auth.AccessControlEntry.FromSid(ae.Sid));
+            config.CreateMap<Messages.AccessEntry, Auth.AccessControlEntry>().ConstructUsing(ae => Auth.AccessControlEntry.FromSid(ae.Sid));
 
-            config.CreateMap<Auth.AccessControlEntry, FileData.AccessEntry>()
+            config.CreateMap<Auth.AccessControlEntry, Messages.AccessEntry>()
                 .ForMember(ae => ae.Sid, act => act.MapFrom(src => src.SID))
                 .ForMember(ae => ae.Displayname, act => act.MapFrom(src => src.DisplayName));
 
-            config.CreateMap<FileData.AccessList, Auth.AccessControlList>()
+            config.CreateMap<Messages.AccessList, Auth.AccessControlList>()
                 .ConstructUsing(al => new Auth.AccessControlList(al.Entries.Select(ae => ae.Sid)));
-            config.CreateMap<Auth.AccessControlList, FileData.AccessList>()
+            config.CreateMap<Auth.AccessControlList, Messages.AccessList>()
                 .ForMember(al => al.Entries, act => act.MapFrom(src => src.AsEnumerable()));
         }
 
         private void MapSettings(IMapperConfigurationExpression config)
         {
-            config.CreateMap<DownloaderSettings, FileData.SystemSettings>()
+            config.CreateMap<DownloaderSettings, Messages.SystemSettings>()
                 .ForMember(dest => dest.Autoupdateinterval, act => act.MapFrom(src => src.AutoUpdateInterval))
                 .ForMember(dest => dest.Maximumretries, act => act.MapFrom(src => src.MaximumRetries))
                 .ForMember(dest => dest.Maxconcurrentdownloads, act => act.MapFrom(src => src.MaxConcurrentDownloads))
                 .ForMember(dest => dest.Maxdaystokeepconnectionlogs, act => act.MapFrom(src => src.MaxDaysToKeepConnectionLogs))
                 .ForMember(dest => dest.Notifyfailureafterhours, act => act.MapFrom(src => src.NotifyFailureAfterHours)).ReverseMap();
 
-            config.CreateMap<EmailSettings, FileData.MailSettings>()
+            config.CreateMap<EmailSettings, Messages.MailSettings>()
                 .ForMember(dest => dest.Enablemailnotification, act => act.MapFrom(src => src.EnableEmailNotification))
                 .ForMember(dest => dest.Mailfrom, act => act.MapFrom(src => src.MailFrom))
                 .ForMember(dest => dest.Mailto, act => act.MapFrom(src => src.MailTo))
@@ -109,7 +109,7 @@ namespace PelroLor.Downloader.Service.Helpers
 
         private void MapConnections(IMapperConfigurationExpression config)
         {
-            config.CreateMap<DownloaderData.DownloadConnection, FileData.Connection>()
+            config.CreateMap<DownloaderData.DownloadConnection, Messages.Connection>()
                 .ForMember(dest => dest.Id, act => act.MapFrom(src => src.Id))
                 .ForMember(dest => dest.Name, act => act.MapFrom(src => src.Name))
                 .ForMember(dest => dest.Baseurl, act => act.MapFrom(src => src.BaseUrl))
@@ -135,7 +135,7 @@ namespace PelroLor.Downloader.Service.Helpers
 
         private void MapDownloads(IMapperConfigurationExpression config)
         {
-            config.CreateMap<DownloaderData.DownloadFile, FileData.DownloadOp>()
+            config.CreateMap<DownloaderData.DownloadFile, Messages.DownloadOp>()
                 .ForMember(dest => dest.Id, act => act.MapFrom(src => src.Id))
                 .ForMember(dest => dest.Connectionid, act => act.MapFrom(src => src.DownloadConnectionId))
                 .ForMember(dest => dest.Title, act => act.MapFrom(src => src.FriendlyName))
@@ -149,14 +149,14 @@ namespace PelroLor.Downloader.Service.Helpers
                 .ForPath(s => s.LastStatusUpdate, act => act.MapFrom(src => src.Lastupdated.ToDateTime() == DateTime.MinValue ? (DateTime?)null : src.Lastupdated.ToDateTime()))
                 .IgnoreAllPropertiesWithAnInaccessibleSetter();
 
-            config.CreateMap<DownloaderData.DownloadStatus, FileData.StatusDef>()
+            config.CreateMap<DownloaderData.DownloadStatus, Messages.StatusDef>()
                 .ForMember(dest => dest.Code, act => act.MapFrom(src => src.Code))
                 .ForMember(dest => dest.Label, act => act.MapFrom(src => src.Description)).ReverseMap();
         }
 
         private void MapLogMessages(IMapperConfigurationExpression config)
         {
-            config.CreateMap<DownloaderData.DownloadLog, FileData.LogEntry>()
+            config.CreateMap<DownloaderData.DownloadLog, Messages.LogEntry>()
                 .ForMember(dest => dest.Id, act => act.MapFrom(src => src.Id))
                 .ForMember(dest => dest.Key, act => act.MapFrom(src => src.MessageKey))
                 .ForMember(dest => dest.Message, act => act.MapFrom(src => src.Message))
@@ -167,7 +167,7 @@ namespace PelroLor.Downloader.Service.Helpers
 
         private void MapNotifications(IMapperConfigurationExpression config)
         {
-            config.CreateMap<Utilities.NotificationMessage, FileData.Notification>()
+            config.CreateMap<Utilities.NotificationMessage, Messages.Notification>()
                 .ForMember(dest => dest.Subject, act => act.MapFrom(src => src.Subject))
                 .ForMember(dest => dest.Message, act => act.MapFrom(src => src.Message))
                 .ForMember(dest => dest.Connectionid, act => act.MapFrom(src => src.ConnectionId ?? string.Empty))
@@ -177,7 +177,7 @@ namespace PelroLor.Downloader.Service.Helpers
 
         private void MapCredentials(IMapperConfigurationExpression config)
         {
-            config.CreateMap<DownloaderData.Credential, FileData.SysCredentialResponse>()
+            config.CreateMap<DownloaderData.Credential, Messages.SysCredentialResponse>()
                 .ForMember(dest => dest.Id, act => act.MapFrom(src => src.Id))
                 .ForMember(dest => dest.Username, act => act.MapFrom(src => src.Username))
                 .ForMember(dest => dest.Secret, act => act.MapFrom(src => src.Secret))

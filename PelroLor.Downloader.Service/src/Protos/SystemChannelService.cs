@@ -166,7 +166,7 @@ public class SystemChannelService : PelroLor.Downloader.ServiceDefinitions.Syste
 
             var settings = messageMapper.Map<MailSettings, EmailSettings>(request.Settings);
 
-            var useExsisting = false;
+            var useExisting = false;
             Credential? credentials = null;
             if (!string.IsNullOrEmpty(request.Settings.Mailuser) && !string.IsNullOrEmpty(request.Settings.Mailpass))
             {
@@ -175,14 +175,14 @@ public class SystemChannelService : PelroLor.Downloader.ServiceDefinitions.Syste
                     Username = request.Settings.Mailuser,
                     Secret = request.Settings.Mailpass
                 };
-                useExsisting = true;
+                useExisting = true;
             }
             else if (string.IsNullOrEmpty(request.Settings.Mailuser) && string.IsNullOrEmpty(request.Settings.Mailpass))
             {
-                useExsisting = true;
+                useExisting = true;
             }
 
-            var msg = await mailService.VerifySettingsAsync(settings, request.Sendmessage, useExsisting, credentials);
+            var msg = await mailService.VerifySettingsAsync(settings, request.Sendmessage, useExisting, credentials);
             var success = string.IsNullOrWhiteSpace(msg);
             var response = new ValidationResponse { Success = success, Errors = msg ?? "" };
 

@@ -80,11 +80,11 @@ public class NotificationMessage
     /// EmailToAddress stays null unless an override with content is given; callers then fall back
     /// to the configured recipient.
     /// </summary>
-    private NotificationMessage(string subject, string message, string providerId, List<string> aceSids, bool sendEmail = true, string overrideEmailTo = null)
+    private NotificationMessage(string subject, string message, string connectionId, List<string> aceSids, bool sendEmail = true, string overrideEmailTo = null)
     {
         Subject = subject;
         Message = message;
-        ConnectionId = providerId;
+        ConnectionId = connectionId;
         Access = new AccessControlList(aceSids);
         SendEmail = sendEmail;
         if (!string.IsNullOrWhiteSpace(overrideEmailTo))

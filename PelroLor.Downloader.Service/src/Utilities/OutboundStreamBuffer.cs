@@ -40,7 +40,7 @@ public class OutboundStreamBuffer<T>
     /// channel is unbounded, so the write completes without waiting for the reader, and errors
     /// reach the caller.
     /// </summary>
-    public void SendMessageIfAuthorizedAsync(T message, AccessControlList acl)
+    public void SendMessageIfAuthorized(T message, AccessControlList acl)
     {
         ThrowIfCanceled();
 
