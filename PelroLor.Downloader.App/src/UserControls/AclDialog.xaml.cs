@@ -92,25 +92,25 @@ public sealed partial class AclDialog : ContentDialog
     {
         // SelectedValue is the dictionary key through SelectedValuePath; it is not a bool while
         // nothing is selected, and then the controls keep their state.
-        var isRestricted = IsAccessRestrictedControl.SelectedValue;
-        if (isRestricted is bool)
+        var selectedValue = IsAccessRestrictedControl.SelectedValue;
+        if (selectedValue is bool)
         {
-            var r = (bool)isRestricted;
-            AddPrincipalName.IsEnabled = r;
-            AddPrincipal.IsEnabled = r;
-            AccessListControl.IsEnabled = r;
+            var isRestricted = (bool)selectedValue;
+            AddPrincipalName.IsEnabled = isRestricted;
+            AddPrincipal.IsEnabled = isRestricted;
+            AccessListControl.IsEnabled = isRestricted;
         }
     }
 
     private void AclDialog_PrimaryButtonClick(ContentDialog sender, ContentDialogButtonClickEventArgs args)
     {
-        var isRestricted = IsAccessRestrictedControl.SelectedValue;
-        if (isRestricted is bool)
+        var selectedValue = IsAccessRestrictedControl.SelectedValue;
+        if (selectedValue is bool)
         {
-            var r = (bool)isRestricted;
+            var isRestricted = (bool)selectedValue;
             // Clearing on confirm makes an empty list the result for unrestricted access, so
             // entries kept while the list was disabled are not returned.
-            if (r.Equals(false))
+            if (isRestricted.Equals(false))
             {
                 AccessEntries.Clear();
             }
