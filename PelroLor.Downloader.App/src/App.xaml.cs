@@ -102,8 +102,8 @@ namespace PelroLor.Downloader.App
                 dialog.Commands.Add(new UICommand("Email PelroLor Support", (command) => ComposeErrorEmail(error ?? "")));
                 // Both Enter and Escape select "Close", so the e-mail option runs only when it is
                 // clicked.
-                dialog.DefaultCommandIndex = (uint)0;
-                dialog.CancelCommandIndex = (uint)0;
+                dialog.DefaultCommandIndex = 0;
+                dialog.CancelCommandIndex = 0;
                 await dialog.ShowAsync();
             }
         }
