@@ -66,7 +66,7 @@ public sealed partial class AppWindow : Window
         var hWnd = WindowNative.GetWindowHandle(this);
         var handle = User32.LoadImage(IntPtr.Zero, iconFile, User32.ImageType.IMAGE_ICON, 16, 16, User32.LoadImageFlags.LR_LOADFROMFILE);
         // A wParam of zero selects the small icon slot, matching the 16 by 16 image loaded above.
-        var r = User32.SendMessage(hWnd, User32.WindowMessage.WM_SETICON, new IntPtr(0), handle);
+        User32.SendMessage(hWnd, User32.WindowMessage.WM_SETICON, new IntPtr(0), handle);
     }
 
     private void AppWindow_Activated(object sender, Microsoft.UI.Xaml.WindowActivatedEventArgs args)
