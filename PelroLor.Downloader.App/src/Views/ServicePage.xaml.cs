@@ -111,7 +111,7 @@ public sealed partial class ServicePage
             }
             else if (serviceHostItem is string serviceHost)
             {
-                ViewModel.ServiceHost = serviceHost.ToString();
+                ViewModel.ServiceHost = serviceHost;
             }
         }
     }
