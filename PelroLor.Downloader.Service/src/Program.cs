@@ -83,8 +83,7 @@ namespace PelroLor.Downloader.Service
                     }
                     catch (Exception ex)
                     {
-                        var exception = new Exception("Unable to start gRPC service", ex);
-                        throw exception;
+                        throw new Exception("Unable to start gRPC service", ex);
                     }
 
                     foreach (var address in listenIps)

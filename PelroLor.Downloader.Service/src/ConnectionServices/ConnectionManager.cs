@@ -183,8 +183,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 			// Missing success log counts as overdue.
 			var lastSuccess = await repository.GetLastConnectionLogByKeyAsync(connectionId, DownloadLog.MessageKeys.QUEUE.ToString());
 			var lastNotify = await repository.GetLastConnectionLogByKeyAsync(connectionId, DownloadLog.MessageKeys.QNOTIFY.ToString());
-			bool notify = (lastSuccess == null || lastSuccess.LogTime < threshold) && (lastNotify == null || lastNotify.LogTime < threshold);
-			return notify;
+			return (lastSuccess == null || lastSuccess.LogTime < threshold) && (lastNotify == null || lastNotify.LogTime < threshold);
 		}
 	}
 }

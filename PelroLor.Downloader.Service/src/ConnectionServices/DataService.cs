@@ -51,9 +51,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 			// log relating to connection
 			connection.RelatedLogs.Add(new ConnectionLogMessage(download.DownloadConnectionId).GetDownloadRemovedMessage(download));
 
-			bool updated = await UpdateConnectionAsync(connection);
-
-			return updated;
+			return await UpdateConnectionAsync(connection);
 		}
 
 		public async Task<bool> AddConnectionAsync(DownloadConnection connection)
@@ -152,14 +150,12 @@ namespace PelroLor.Downloader.Service.ConnectionServices
 		/// </summary>
 		public async Task<bool> AddConnectionWithoutMessageAsync(DownloadConnection connection)
 		{
-			bool added = await base.AddConnectionAsync(connection);
-			return added;
+			return await base.AddConnectionAsync(connection);
 		}
 
 		public async Task<bool> UpdateConnectionWithoutMessageAsync(DownloadConnection connection)
 		{
-			bool updated = await base.UpdateConnectionAsync(connection);
-			return updated;
+			return await base.UpdateConnectionAsync(connection);
 		}
 	}
 }

@@ -354,8 +354,7 @@ namespace PelroLor.Downloader.Service.ConnectionServices
                     }
                 }
             }
-            FileStream targetFile = new FileStream(fullDownloadFile, FileMode.Create, FileAccess.Write, FileShare.None);
-            return targetFile;
+            return new FileStream(fullDownloadFile, FileMode.Create, FileAccess.Write, FileShare.None);
         }
 
         #endregion Private methods
